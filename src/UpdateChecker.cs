@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using libmpv.Extensions;
+using libmpv.HttpWeb;
+using libmpv.Json;
+using belreren;
+using belreren.Controls.MessageBox;
+using belreren.Helpers;
+using belreren.Pages.VideoPlayer;
+
+public sealed class UpdateChecker
+{
+    public static string RemoteUrl;
+
+    public static async Task CheckForUpdatesAsync()
+    {
+        await Task.Run(async delegate
+        {
+            try
+            {
+                string text = DownloadString(StringResources.GetString(772608612));
+                if (text.FirstOrDefault() != '{')
+                {
+                    text = DownloadString(StringResources.GetString(772608435));
+                }
+                Dictionary<string, object> val = JsonSerializer.DeserializeObject<Dictionary<string, object>>(text);
+                if (val != null && val.ContainsKey(StringResources.GetString(772608256)))
+                {
+                    if (val.ContainsKey(StringResources.GetString(772608277)))
+                    {
+                        RemoteUrl = (string)val[StringResources.GetString(772608277)];
+                    }
+                    if (DateTime.TryParse((string)val[StringResources.GetString(772608256)], out var result) && GetCurrentVersionDate() < result)
+                    {
+                        await DispatcherHelper.InvokeSynchronouslyOnUI(async delegate
+                        {
+                            string text2 = (string)val[StringResources.GetString(772608312)];
+                            MainWindow.Log.Write(StringResources.GetString(772608329) + text2);
+                            if (await MessageBox.Show((LocalPlayer)null, StringResources.GetString(772608336) + text2 + StringResources.GetString(772608378), StringResources.GetString(772608168), MsgBoxButtons.YesNoCancel) == MsgBoxResult.Yes)
+                            {
+                                MainWindow.ConfigMng.SaveConfig();
+                                Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringResources.GetString(772608167)))
+                                {
+                                    UseShellExecute = true
+                                });
+                                Process.GetCurrentProcess().Kill();
+                            }
+                        }, DispatcherPriority.Send);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        });
+    }
+
+    public static string DownloadString(string url)
+    {
+        try
+        {
+            using (HttpWebClient val = new HttpWebClient())
+            {
+                string @string = val.GetString(url);
+                if (!@string.IsNullOrEmpty())
+                {
+                    return @string;
+                }
+            }
+        }
+        catch
+        {
+        }
+        return null;
+    }
+
+    private static DateTime GetCurrentVersionDate()
+    {
+        return DateTime.Parse(StringResources.GetString(772608201));
+    }
+}
