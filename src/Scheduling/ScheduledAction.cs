@@ -11,5 +11,9 @@ public enum ScheduledAction
 
     StartRecording = 1,
 
-    StopRecording = 2
+    StopRecording = 2,
+
+    PauseRecording = 3,
+
+    UnPauseRecording = 4
 }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.Linq;
 
 // ReSharper disable CheckNamespace
 
@@ -75,6 +76,14 @@ public static class SchedulerService
         l.AddRange(Schedules);
         l.Sort((x, y) => x.ActionTime.CompareTo(y.ActionTime));
         return l;
+    }
+
+    /// <summary>
+    /// The number of start entries still waiting.
+    /// </summary>
+    public static int GetStartCount()
+    {
+        return Schedules.Count(s => s.Action == ScheduledAction.StartRecording);
     }
 
     public static bool HasScheduledTasks()

@@ -43,6 +43,8 @@ namespace belreren.Controls.Schedule
 
         public bool IsStart { get; set; }
 
+        public bool AllDay => BoxAllDay.IsChecked == true;
+
         public static readonly RoutedEvent CancelRecClickEvent = EventManager.RegisterRoutedEvent(
             "CancelRecClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RecordingSchedule));
 

@@ -1,0 +1,6 @@
+/*
+ * Base of the playlist clients (XtreamClient).
+ */
+public abstract class PlaylistProvider
+{
+}
