@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using belreren.Classes;
+using belreren.Extensions;
+using belreren.M3U;
+using belreren.M3U.Mag;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream;
+using belreren.Pages.VideoPlayer;
+
+public partial class MainWindow
+{
+    /// <summary>
+    /// Logs the chosen account in (a MAC account through MagClient, one with a user name through
+    /// XtreamClient), reads its favourites file and opens the player page.
+    /// </summary>
+    private async void Open_Click(object sender, RoutedEventArgs e)
+    {
+        if (AccountList.SelectedItem is not Account account)
+        {
+            return;
+        }
+        StatusText.Text = string.Empty;
+        HomeView.IsEnabled = false;
+        PlaylistData data = null;
+        var ct = CancellationToken.None;
+        try
+        {
+            if (string.IsNullOrEmpty(account.Username))
+            {
+                data = await MagClient.Instance.LoginAsync(account, ct);
+            }
+            else
+            {
+                var client = XtreamClient.GetInstance();
+                client.UserAgent = account.UserAgent;
+                client.HttpProxy = account.HttpProxy;
+                client.RequestMethod = account.RequestMethod.FirstOrDefault() != 'G' ? HttpRequestMethods.Post : HttpRequestMethods.Get;
+                data = await client.LoadAccountPlaylistAsync(account.Address, null, account.Username, account.Password, ct);
+            }
+
+            var favorites = Path.Combine(ConfigMng.RoamingDir, "Favorites", account.Name.GetSafeFileName('_') + ".m3u");
+            if (data?.Entry != null && File.Exists(favorites))
+            {
+                data.FavoriteEntry = await M3UFile.Instance.LoadFromFileAsync(favorites, ct);
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Write("Login failed: " + ex.Message);
+            data = null;
+        }
+        finally
+        {
+            HomeView.IsEnabled = true;
+        }
+
+        if (data?.Entry == null)
+        {
+            StatusText.Text = "Login failed: " + account.Name;
+            return;
+        }
+        FrameContent.Navigate(new LocalPlayer(account, data));
+    }
+
+    private void LocalPlayer_Click(object sender, RoutedEventArgs e)
+    {
+        FrameContent.Navigate(new LocalPlayer(null, null));
+    }
+}
