@@ -30,14 +30,6 @@ public partial class MessageBox : Page
     /// </summary>
     public static async Task<MsgBoxResult> Show(Page owner, string message, string title, MsgBoxButtons buttons = MsgBoxButtons.YesNoCancel)
     {
-        if (_isRunning)
-        {
-            DispatcherHelper.CheckInvokeOnUI(() =>
-            {
-                MainWindow.Instance._Overlay.Visibility = Visibility.Hidden;
-            });
-            _isRunning = false;
-        }
         DispatcherHelper.CheckInvokeOnUI(() =>
         {
             MainWindow.Instance._Overlay.Visibility = Visibility.Visible;
