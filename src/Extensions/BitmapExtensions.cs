@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,14 +14,36 @@ namespace belreren.Extensions
     {
         public static readonly ImageSource DefaultBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Images/GeneralIcon/Movie_icon.png", UriKind.Absolute));
         public static readonly ImageSource DefaultFolderBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Images/GeneralIcon/Folder-Movie-icon.png", UriKind.Absolute));
+        private static readonly HttpClient Client = new HttpClient();
+
+        static BitmapExtensions()
+        {
+            // Frozen, so that the thread that first reads them does not own them.
+            DefaultBitmapLogo.Freeze();
+            DefaultFolderBitmapLogo.Freeze();
+        }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static async Task<ImageSource> DownloadRemoteImageAsync(this string url, string userAgent,
             CancellationToken ct, int timeout = 0)
         {
-            return url.IsHttp() ? await Task.Run(() =>
+            return url.IsHttp() ? await Task.Run(async () =>
             {
-                return new BitmapImage(new Uri(url));
+                // The image is read whole and frozen here, so the UI thread can show it; a failed
+                // download gives the default logo.
+                try
+                {
+                    using var request = new HttpRequestMessage(HttpMethod.Get, url);
+                    request.Headers.TryAddWithoutValidation("User-Agent", userAgent);
+                    using var response = await Client.SendAsync(request, ct);
+                    var bf = BitmapFrame.Create(new MemoryStream(await response.Content.ReadAsByteArrayAsync(ct)), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    bf.Freeze();
+                    return (ImageSource)bf;
+                }
+                catch
+                {
+                    return DefaultBitmapLogo;
+                }
             }, ct) : DefaultBitmapLogo;
         }
         
