@@ -67,7 +67,7 @@ namespace libmpv.Json
                     case JsonValueKind.String:
                         return element.GetString();
                     case JsonValueKind.Number:
-                        return element.TryGetInt64(out long whole) ? whole : element.GetDouble();
+                        return element.TryGetInt64(out long whole) ? (object)whole : element.GetDouble();
                     case JsonValueKind.True:
                         return true;
                     case JsonValueKind.False:
