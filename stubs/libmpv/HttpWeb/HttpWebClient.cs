@@ -48,19 +48,18 @@ namespace libmpv.HttpWeb
             }
         }
 
-        private HttpClient Client()
+        private HttpClient Client() => _client ??= CreateClient(HttpProxy);
+
+        /// <summary>An HttpClient going through the proxy when one is given.</summary>
+        internal static HttpClient CreateClient(string proxy)
         {
-            if (_client == null)
+            var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.All };
+            if (!string.IsNullOrEmpty(proxy))
             {
-                var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.All };
-                if (!string.IsNullOrEmpty(HttpProxy))
-                {
-                    handler.Proxy = new WebProxy(HttpProxy);
-                    handler.UseProxy = true;
-                }
-                _client = new HttpClient(handler);
+                handler.Proxy = new WebProxy(proxy);
+                handler.UseProxy = true;
             }
-            return _client;
+            return new HttpClient(handler);
         }
 
         public void Dispose()

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -168,13 +167,7 @@ namespace libmpv.Player
             }
             try
             {
-                var handler = new HttpClientHandler();
-                if (!string.IsNullOrEmpty(proxy))
-                {
-                    handler.Proxy = new WebProxy(proxy);
-                    handler.UseProxy = true;
-                }
-                using (var client = new HttpClient(handler))
+                using (HttpClient client = HttpWeb.HttpWebClient.CreateClient(proxy))
                 using (var request = new HttpRequestMessage(HttpMethod.Get, uri))
                 {
                     if (timeoutSeconds > 0) client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
