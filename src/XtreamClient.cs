@@ -8,12 +8,12 @@ using libmpv.HttpWeb;
 using libmpv.Extensions;
 using belreren.M3U;
 using belreren.M3U.Models;
-using belreren.MainWindow;
+using static MainWindow;
 using belreren.M3U.Xtream;
 using belreren.M3U.Xtream.Entities;
 
 public sealed partial class XtreamClient : PlaylistProvider {
-    private static PlaylistProvider instance;
+    private static XtreamClient instance;
     private string baseUrl;
     private string username;
     private string password;
@@ -92,7 +92,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
     public XtreamClient()
     {
     }
-    public static PlaylistProvider GetInstance()
+    public static XtreamClient GetInstance()
     {
         if (instance == null)
         {
@@ -147,7 +147,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
                 List<XtreamCategory> vodCategories = await this.FetchVodCategoriesAsync(ct);
                 List<XtreamCategory> liveCategories = await this.FetchLiveCategoriesAsync(ct);
                 List<XtreamCategory> seriesCategories = await this.FetchSeriesCategoriesAsync(ct);
-                playlist = new PlaylistData(null, vodCategories, liveCategories, seriesCategories, null, PortalType.UserPass, userInfo);
+                playlist = new PlaylistData(null, liveCategories, vodCategories, seriesCategories, null, PortalType.UserPass, userInfo);
             }
         }
         catch
