@@ -57,7 +57,7 @@ public sealed class MagClient : PlaylistProvider
         _userAgent = string.IsNullOrWhiteSpace(account.UserAgent) ? StbUserAgent : account.UserAgent.Trim();
         _cookie = "mac=" + Escape(account.Mac?.Trim()) + "; stb_lang=en; timezone=" + Escape(string.IsNullOrWhiteSpace(account.TimeZone) ? "UTC" : account.TimeZone.Trim());
         var handler = new HttpClientHandler { UseCookies = false };
-        if (Uri.TryCreate(account.HttpProxy?.Trim(), UriKind.Absolute, out Uri proxy))
+        if (Uri.TryCreate(account.HttpProxy?.Trim(), UriKind.Absolute, out Uri proxy) && proxy.Scheme.StartsWith("http"))
         {
             handler.Proxy = new WebProxy(proxy);
             handler.UseProxy = true;
@@ -206,9 +206,9 @@ public sealed class MagClient : PlaylistProvider
     /// <summary>
     /// The channel's guide from now on.
     /// </summary>
-    public async Task<List<MagEpgItem>> GetAllEpgAsync(string id, CancellationToken ct)
+    public Task<List<MagEpgItem>> GetAllEpgAsync(string id, CancellationToken ct)
     {
-        return Read<List<MagEpgItem>>(await RequestAsync("type=itv&action=get_short_epg&size=10&ch_id=" + Escape(id), ct));
+        return ShortEpgAsync<MagEpgItem>(id, ct);
     }
 
     /// <summary>
@@ -234,8 +234,13 @@ public sealed class MagClient : PlaylistProvider
         }
         return new MagEpgResult
         {
-            epg_data = Read<List<MagEpgDataTableItem>>(await RequestAsync("type=itv&action=get_short_epg&size=10&ch_id=" + Escape(id), token))
+            epg_data = await ShortEpgAsync<MagEpgDataTableItem>(id, token)
         };
+    }
+
+    private async Task<List<T>> ShortEpgAsync<T>(string id, CancellationToken ct)
+    {
+        return Read<List<T>>(await RequestAsync("type=itv&action=get_short_epg&size=10&ch_id=" + Escape(id), ct));
     }
 
     /// <summary>
