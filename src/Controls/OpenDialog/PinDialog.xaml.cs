@@ -30,7 +30,7 @@ namespace belreren.Controls.OpenDialog
                 DispatcherHelper.CheckInvokeOnUI(() =>
                 {
                     _localPlayer?.Commands?.Play.Action?.Invoke();
-                    _localPlayer?.PlayerWindow.ClosePinDialog();
+                    _localPlayer?.RemovePage();
                 });
                 _isRunning = false;
             }
@@ -40,7 +40,7 @@ namespace belreren.Controls.OpenDialog
             {
                 _localPlayer = lp;
 
-                _localPlayer.PlayerWindow.ShowPinDialog(new PinDialog(password));
+                _localPlayer.AddPage(new PinDialog(password));
             });
 
             _isRunning = true;
@@ -54,7 +54,7 @@ namespace belreren.Controls.OpenDialog
             
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
-                _localPlayer.PlayerWindow.ClosePinDialog();
+                _localPlayer.RemovePage();
             });
             
             var result = _result;

@@ -95,7 +95,7 @@ namespace belreren.Pages.VideoPlayer
 
         public void InitializeLiveGenres(IList genres)
         {
-            var context = new LiveGenreLoadContext { Owner = this, Items = genres };
+            var context = new LiveGenreLoadContext { Player = this, Categories = genres };
             if (_liveCollectionEntry == null)
             {
                 _liveCollectionEntry = new ManualObservableCollection<M3UEntry>();
@@ -105,10 +105,10 @@ namespace belreren.Pages.VideoPlayer
             {
                 _liveCollectionEntry.Clear();
             }
-            context.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
-            context.ItemVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            context.Icon = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
-            Task.Run(() => context.LoadAllAsync());
+            context.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            context.LogoVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
+            context.Logo = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
+            Task.Run(() => context.LoadCategoriesAsync());
         }
 
         public void InitializeVodCategories(IList categories)
@@ -141,9 +141,9 @@ namespace belreren.Pages.VideoPlayer
             {
                 _seriesCollectionEntry.Clear();
             }
-            context.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
-            context.ItemVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            context.Icon = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
+            context.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            context.LogoVisible = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
+            context.Logo = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
             Task.Run(() => context.LoadAllAsync());
         }
 
@@ -222,7 +222,7 @@ namespace belreren.Pages.VideoPlayer
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
                     case 0:
-                        RepeatMode = RepeatModeKind.None;
+                        RepeatMode = RepeatModeKind.Off;
                         RepeatPath.Data = GetStoryboardResource<Geometry>(StringResources.GetString(772613244));
                         break;
                     case 1:
@@ -240,15 +240,15 @@ namespace belreren.Pages.VideoPlayer
             }
 
             _lastMousePosition = new Point(0d, 0d);
-            Videoview.VideoMouseDown += context.OnVideoMouseDown;
-            Videoview.VideoMouseUp += context.OnVideoMouseUp;
+            Videoview.VideoMouseDown += OnPlayerMouseDown;
+            Videoview.VideoMouseUp += OnPlayerRightClick;
             _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
-            Videoview.VideoMouseMove += context.OnVideoMouseMove;
-            Videoview.VideoMouseLeave += context.OnVideoMouseLeave;
+            Videoview.VideoMouseMove += OnPlayerMouseMove;
+            Videoview.VideoMouseLeave += ResetMouseIdleTimer;
             _mouseMoveTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMilliseconds(200d), IsEnabled = false };
-            _mouseMoveTimer.Tick += context.OnMouseMoveTimerTick;
+            _mouseMoveTimer.Tick += UpdateMouseIdleState;
             _clockTtimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromSeconds(1d), IsEnabled = false };
-            _clockTtimer.Tick += context.OnClockTimerTick;
+            _clockTtimer.Tick += UpdateDigitalClock;
             if (MainWindow.ConfigMng.Instance.IsDigitalClock)
             {
                 DateTime now = DateTime.Now;
@@ -302,7 +302,7 @@ namespace belreren.Pages.VideoPlayer
             SeriesDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
             FavoriteDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
             Videoview.VideoPreviewKeyDown += PlayerPage_PreviewKeyDown;
-            Videoview.VideoDragDrop += context.OnVideoDragDrop;
+            Videoview.VideoDragDrop += OnFilesDropped;
             PreviewMouseWheel += AspectItemMatcher.Instance.OnPreviewMouseWheel;
             Videoview.VideoMouseWheel += VideoviewOnVideoMouseWheel;
 
@@ -408,13 +408,13 @@ namespace belreren.Pages.VideoPlayer
                 AsyncEnumerableExtensions.ForEachEnumerable(files, (string file, int index) =>
                 {
                     var fileContext = new DroppedFileContext();
-                    fileContext.Owner = this;
-                    fileContext.FilePath = file;
-                    fileContext.Index = index;
-                    fileContext.Extension = fileContext.FilePath.SafeExtension().FastToUpper();
+                    fileContext.Player = this;
+                    fileContext.Label = file;
+                    fileContext.Kind = index;
+                    fileContext.Target = fileContext.Label.SafeExtension().FastToUpper();
                     var dropContext = new DropHandlingContext();
-                    dropContext.File = fileContext;
-                    string extension = dropContext.File.Extension;
+                    dropContext.SeriesState = fileContext;
+                    string extension = dropContext.SeriesState.Target;
 
                     if (extension == StringResources.GetString(772625220) ||
                         extension == StringResources.GetString(772625233))
@@ -440,19 +440,19 @@ namespace belreren.Pages.VideoPlayer
                             return;
                         }
                         _player.RemoveSubtitle();
-                        _player.AddSubtitle(dropContext.File.FilePath);
-                        NotificationMessage = StringResources.GetString(772613307) + dropContext.File.FilePath.SafeFileName();
+                        _player.AddSubtitle(dropContext.SeriesState.Label);
+                        NotificationMessage = StringResources.GetString(772613307) + dropContext.SeriesState.Label.SafeFileName();
                         return;
                     }
 
-                    if (Constants.DropFormats.AnyEnumerable(format => dropContext.File.MatchesFormat(format)))
+                    if (Constants.DropFormats.AnyEnumerable(format => dropContext.SeriesState.MatchesTarget(format)))
                     {
-                        var notification = new DropNotificationContext { Parent = dropContext };
-                        notification.FileName = notification.Parent.File.FilePath.SafeFileName();
-                        notification.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
-                        notification.ItemVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-                        notification.Icon = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
-                        DispatcherHelper.CheckBeginInvokeOnUI(notification.AddEntry);
+                        var notification = new DropNotificationContext { Owner = dropContext };
+                        notification.Title = notification.Owner.SeriesState.Label.SafeFileName();
+                        notification.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+                        notification.LogoVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
+                        notification.Logo = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
+                        DispatcherHelper.CheckBeginInvokeOnUI(notification.AddLiveEntry);
                     }
                 }, _liveCollectionEntry.Count + 1, default(CancellationToken));
             }
@@ -508,58 +508,58 @@ namespace belreren.Pages.VideoPlayer
         private void VideoTrack_Click(object sender, RoutedEventArgs e)
         {
             var context = new VideoTrackClickContext();
-            context.Owner = this;
+            context.Player = this;
             MenuItem item = (MenuItem)sender;
             if (item == null || item.IsChecked)
             {
                 return;
             }
-            context.Header = (string)item.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(VideoTrackMenu.Items, menuItem => context.UpdateMenuItem(menuItem), default(CancellationToken));
-            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplySelection);
+            context.TrackName = (string)item.Header;
+            AsyncEnumerableExtensions.ForEachEnumerable(VideoTrackMenu.Items, menuItem => context.CheckMenuItem(menuItem), default(CancellationToken));
+            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplyVideoTrack);
         }
 
         private void AudioTrack_Click(object sender, RoutedEventArgs e)
         {
             var context = new AudioTrackClickContext();
-            context.Owner = this;
+            context.Player = this;
             MenuItem item = (MenuItem)sender;
             if (item == null || item.IsChecked)
             {
                 return;
             }
-            context.Header = (string)item.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(AudioTrackMenu.Items, menuItem => context.UpdateMenuItem(menuItem), default(CancellationToken));
-            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplySelection);
+            context.TrackName = (string)item.Header;
+            AsyncEnumerableExtensions.ForEachEnumerable(AudioTrackMenu.Items, menuItem => context.CheckMenuItem(menuItem), default(CancellationToken));
+            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplyAudioTrack);
         }
 
         private void SubTrack_Click(object sender, RoutedEventArgs e)
         {
             var context = new SubTrackClickContext();
-            context.Owner = this;
+            context.Player = this;
             MenuItem item = (MenuItem)sender;
             if (item == null || item.IsChecked)
             {
                 return;
             }
-            context.Header = (string)item.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(SubTrackMenu.Items, menuItem => context.UpdateMenuItem(menuItem), default(CancellationToken));
-            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplySelection);
+            context.TrackName = (string)item.Header;
+            AsyncEnumerableExtensions.ForEachEnumerable(SubTrackMenu.Items, menuItem => context.CheckSubtitleMenuItem(menuItem), default(CancellationToken));
+            DispatcherHelper.CheckBeginInvokeOnUI(context.SelectSubtitleTrack);
         }
 
         private void AudioDevice_Click(object sender, RoutedEventArgs e)
         {
             var context = new AudioDeviceClickContext();
-            context.Owner = this;
+            context.Player = this;
             MenuItem item = (MenuItem)sender;
             if (item == null || item.IsChecked)
             {
                 return;
             }
-            context.DeviceId = item.Uid;
-            AsyncEnumerableExtensions.ForEachEnumerable(AudioDeviceMenu.Items, menuItem => context.UpdateMenuItem(menuItem), default(CancellationToken));
-            MainWindow.ConfigMng.Instance.AudioDevice = context.DeviceId;
-            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplySelection);
+            context.AudioDevice = item.Uid;
+            AsyncEnumerableExtensions.ForEachEnumerable(AudioDeviceMenu.Items, menuItem => context.SetMenuItemChecked(menuItem), default(CancellationToken));
+            MainWindow.ConfigMng.Instance.AudioDevice = context.AudioDevice;
+            DispatcherHelper.CheckBeginInvokeOnUI(context.ApplyAudioDevice);
         }
 
         private void TrackInfoClear()

@@ -128,8 +128,8 @@ namespace belreren.Pages.VideoPlayer
                                                         MainWindow.ConfigMng.SaveSites(_m3USite);
                                                         _currentGroup = null;
 
-                                                        StartHideTimer();
-                                                        await PlayAsync(_liveCollectionEntry[0]);
+                                                        ResetMouseIdleTimer(null, EventArgs.Empty);
+                                                        PlayAsync(_liveCollectionEntry[0]);
                                                     }
                                                 }
                                                 else
@@ -279,8 +279,8 @@ namespace belreren.Pages.VideoPlayer
                                                             MainWindow.ConfigMng.SaveSites(_m3USite);
                                                             _currentGroup = null;
 
-                                                            StartHideTimer();
-                                                            await PlayAsync(_liveCollectionEntry[0]);
+                                                            ResetMouseIdleTimer(null, EventArgs.Empty);
+                                                            PlayAsync(_liveCollectionEntry[0]);
                                                         }
                                                     }
                                                     else
@@ -654,7 +654,7 @@ namespace belreren.Pages.VideoPlayer
 
         private async void UserInfoButton_Click(object sender, RoutedEventArgs e)
         {
-            await GetUserInfoAsync(true);
+            LoadMagUserInfo();
         }
 
         #endregion
@@ -669,20 +669,20 @@ namespace belreren.Pages.VideoPlayer
             switch (e.Key)
             {
                 case Key.Enter:
-                    PauseResumeClick();
+                    TogglePlay_Click(sender, e);
                     break;
                 case Key.Space:
                     if (Keyboard.Modifiers == ModifierKeys.Control)
                     {
                         // 暂停播放
-                        PauseResumeClick();
+                        TogglePlay_Click(sender, e);
                     }
 
                     break;
                 case Key.Escape:
-                    if (IsFullScreen)
+                    if (ToggleFullscreenState)
                     {
-                        ToggleFullScreen();
+                        ToggleFullscreen();
                     }
                     else
                     {
@@ -964,7 +964,7 @@ namespace belreren.Pages.VideoPlayer
                     if (e.SystemKey == Key.Enter && Keyboard.Modifiers == ModifierKeys.Alt)
                     {
                         // Fullscreen
-                        ToggleFullScreen();
+                        ToggleFullscreen();
                     }
 
                     break;
@@ -1104,7 +1104,7 @@ namespace belreren.Pages.VideoPlayer
                             var endDate = RecSchedule.EndDate;
                             var endTime = new TimeSpan(RecSchedule.EndHour, RecSchedule.EndMinute, 0);
                             var nRecTime = (int)(new DateTime(endDate.Year, endDate.Month, endDate.Day) + endTime - DateTime.Now).TotalSeconds;
-                            RecRemaining.Text = GetRecordingTime(nRecTime);
+                            RecRemaining.Text = FormatTimeHelper.ConvertSecToTime(nRecTime);
                             RecRemaining.Visibility = Visibility.Visible;
                         }
                     });

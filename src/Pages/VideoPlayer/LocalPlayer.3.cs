@@ -73,7 +73,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 // Any result other than OK aborts the reload. Only No sets the PIN notification
                 // message; any other non-OK result returns without a message.
-                if (await PinDialog.Show(pinValue, this) is MsgBoxResult d1 && d1 != MsgBoxResult.OK)
+                if (await PinDialog.Show(pinValue, this) is MsgBoxResult d1 && d1 != MsgBoxResult.Yes)
                 {
                     if (d1 == MsgBoxResult.No)
                     {
@@ -200,7 +200,7 @@ namespace belreren.Pages.VideoPlayer
             // Cleared first so the list never mixes rows from the previously selected channel.
             EpgListItems.Clear();
 
-            if (AccountType == PortalType.Mag)
+            if (AccountType == PortalType.Mac)
             {
                 MagEpgResult magRes = await MagClient.Instance.GetShortEpg(PlaylistData, PlaylistInfo.IsMagAccount, m3UEntry.Id,
                           stbRefreshUrl: m3UEntry.BaseUrl, token: _magCancelToken.Token);
@@ -240,8 +240,8 @@ namespace belreren.Pages.VideoPlayer
             }
 
             // Xtream path: listings come from GetSimpleDataTable using the shared fetch token.
-            XtreamEpgResult res = await XtreamAction(null)
-                .GetSimpleDataTable(PlaylistData, m3UEntry.Id, _magCancelToken.Token);
+            XtreamEpgListings res = await XtreamClient.GetInstance()
+                .FetchEpgAsync(m3UEntry.Id, _magCancelToken.Token);
 
             if (res != null && res.epg_listings != null)
             {
@@ -335,7 +335,7 @@ namespace belreren.Pages.VideoPlayer
                 // stale token.
                 if (IsLogoEnabled && _logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
                 {
-                    await UpdateLogo(UrlTypeEnum.Vod, _logoCancelToken.Token);
+                    await UpdateLogoAsync(_logoCancelToken.Token, UrlTypeEnum.Vod);
                 }
                 else if (_logoCancelToken != null)
                 {

@@ -14,12 +14,10 @@ using Color = System.Windows.Media.Color;
 using System.Collections.Generic;
 using libmpv.Host;
 using libmpv.Helpers;
-using static libmpv.Player;
+using libmpv.Player;
 using libmpv.OpenGL;
 using libthemes.Controls.Windows;
 using MessageBox = libthemes.Controls.Windows.MessageBox;
-using static belreren.Pages.PagesNavigation;
-using static belreren.Pages.ServersCategory;
 using libmpv.Windows;
 
 namespace belreren.Pages.VideoPlayer

@@ -25,7 +25,7 @@ namespace belreren.Pages.VideoPlayer
 {
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
-        public async Task InitMediaUrl(OneItem entry)
+        public async Task InitMediaUrl(M3UEntry entry)
         {
             if(IsOpeneningUrl) return;
             IsBuffering = false;
@@ -47,7 +47,7 @@ namespace belreren.Pages.VideoPlayer
             EpgTimeTableView.LogoChannelView.Source = null;
             EpgTimeTableView.LogoVisibility = Visibility.Collapsed;
 
-            RepeatMode = RepeatModeKind.NoRepeat;
+            RepeatMode = RepeatModeKind.Off;
             RecordingStop_Click(null, new RoutedEventArgs());
             if (_positionUpdate != null && _positionUpdate.IsEnabled)
             {
@@ -101,7 +101,7 @@ namespace belreren.Pages.VideoPlayer
                         case PortalType.UserPass:
                             fileUrl = XtreamClient.GetInstance().BuildUrl(entry.Url, entry.UrlType, entry.StreamType, entry.UrlType == UrlTypeEnum.Live ? "ts" : entry.Id);
                             break;
-                        case PortalType.Mag:
+                        case PortalType.Mac:
                         {
                             if (isTvArchive)
                             {
@@ -242,15 +242,15 @@ namespace belreren.Pages.VideoPlayer
                             switch (rMode)
                             {
                                 case 0:
-                                    RepeatMode = RepeatModeKind.NoRepeat;
+                                    RepeatMode = RepeatModeKind.Off;
                                     RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_Off");
                                     break;
                                 case 1:
-                                    RepeatMode = RepeatModeKind.RepeatList;
+                                    RepeatMode = RepeatModeKind.One;
                                     RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_TrackRepeat");
                                     break;
                                 default:
-                                    RepeatMode = RepeatModeKind.RepeatItem;
+                                    RepeatMode = RepeatModeKind.All;
                                     RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_Repeat");
                                     break;
                             }
@@ -315,7 +315,7 @@ namespace belreren.Pages.VideoPlayer
 
                                 EpgListItems.ReplaceRange(ps.Epg);
 
-                                if (AccountType == PortalType.Mag && !isTvArchive)
+                                if (AccountType == PortalType.Mac && !isTvArchive)
                                 {
                                     var utcNow = UnixtimeExtensions.UtcNow;
                                     var dtMinus0 = utcNow.ToString(ConstantStrings.Format_dd_mm_yyyy);
@@ -412,7 +412,7 @@ namespace belreren.Pages.VideoPlayer
                             }
                             else if (AccountType == PortalType.UserPass)
                             {
-                                var playLink = await XtreamClient.GetInstance().BuildLiveEpgAsync(entry.Url, _playCancelToken.Token);
+                                var playLink = await XtreamClient.GetInstance().FetchEpgAsync(entry.Url, _playCancelToken.Token);
                                 if (playLink?.epg_listings != null && playLink.epg_listings.Count > 0)
                                 {
                                     EpgListItems.Clear();

@@ -177,7 +177,7 @@ namespace belreren.Pages.VideoPlayer
         /// Appends a genre as a live entry that carries the genre id and title but no URL, logo URL
         /// or stream type.
         /// </summary>
-        private void AddLiveEntry(MagGenre genre, int index, Logo logoSize, ImageSource logo, Visibility logoVisibility)
+        private void AddLiveEntry(MagGenre genre, int index, double logoSize, ImageSource logo, Visibility logoVisibility)
         {
             _liveCollectionEntry.Add(new M3UEntry
             {
@@ -217,7 +217,7 @@ namespace belreren.Pages.VideoPlayer
                     RemovePage();
                 });
             });
-            AppendPage(waitPage);
+            AddPage(waitPage);
 
             // Parsing runs on a worker thread. The channel list is built on the UI thread only
             // when the file yields at least one entry, and the overlay is removed either way.
@@ -267,7 +267,7 @@ namespace belreren.Pages.VideoPlayer
                 });
             });
 
-            AppendPage(waitPage);
+            AddPage(waitPage);
 
             var url = LocalPlayerElement.MrlValue;
 
@@ -315,7 +315,7 @@ namespace belreren.Pages.VideoPlayer
                 // logo token is cancelled and set to null.
                 if (IsLogoEnabled && _logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
                 {
-                    await UpdateLogo(UrlTypeEnum.Live, _logoCancelToken.Token);
+                    await UpdateLogoAsync(_logoCancelToken.Token, UrlTypeEnum.Live);
                 }
                 else
                 {
@@ -375,7 +375,7 @@ namespace belreren.Pages.VideoPlayer
                 DispatcherHelper.CheckBeginInvokeOnUI(() => HidePlaylist_Click(sender, new RoutedEventArgs()));
             }
 
-            if (_screenState != ScreenState.Fullscreen)
+            if (_screenState != 1)
             {
                 _lastMousePosition = PointToScreen(e.Location);
                 SysCommands.CaptionDragMove(MainWindow.Instance, _lastMousePosition);

@@ -44,45 +44,6 @@ namespace belreren.Pages.VideoPlayer
 {
     public partial class LocalPlayer : INotifyPropertyChanged
     {
-        private async void AddFavorite_OnClick(object? sender, RoutedEventArgs e)
-        {
-            if (LiveSourceCollectionView.CurrentItem is not M3UEntry entry || entry.Url.IsNullOrEmpty() || _favoriteCollectionEntry.AnyEnumerable(f => f.Equals(entry))) return;
-            _favoriteCollectionEntry.Add(entry);
-            FavoriteSourceCollectionView.Refresh();
-            var safeFavoriteName = FavoriteName.GetSafeFileName();
-            if (safeFavoriteName.IsNullOrEmpty()) return;
-            if (_favoriteCollectionEntry.Count > 0)
-            {
-                if (FavoriteTabItem.Visibility != Visibility.Visible) FavoriteTabItem.Visibility = Visibility.Visible;
-                var listFavorites = new List<MagChannel>(_favoriteCollectionEntry.Count);
-                _favoriteCollectionEntry.ForEachEnumerable(f => listFavorites.Add(new MagChannel
-                {
-                    Name = f.Name,
-                    TrackingName = f.EpgUrl,
-                    Url = f.Url,
-                    Cmd = f.ImagePath,
-                    GroupChannelName = f.GroupChannel,
-                    Id = f.Id,
-                    FavoriteGuideNum = f.FavoriteGuideNum,
-                    IsLocked = f.IsLocked,
-                    GroupTitle = f.GroupTitle,
-                    TvgName = f.TvgName,
-                    TvgUrl = f.TvgUrl,
-                    Logo = f.LogoUrl,
-                    Referrer = f.Referrer,
-                    Cdn = f.Cdn,
-                    SubCategoryId = Unknown.Favorites,
-                    CategoryId = Unknown.Favorites
-                }));
-                await Database.WriteFavoritesToFileAsync(safeFavoriteName, listFavorites);
-            }
-            else
-            {
-                FilePathExtensions.FileDelete(Path.Combine(MainWindow.ConfigMng.RoamingDir, "Data", $"{safeFavoriteName}.json"));
-                FavoriteTabItem.Visibility = Visibility.Collapsed;
-            }
-        }
-
         private async void UserControl_OnKeyDown(object sender, KeyEventArgs e)
         {
             if (e.OriginalSource is TextBox || e.OriginalSource is PasswordBox) return;
@@ -354,12 +315,12 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case Key.PageUp:
                     case Key.Up: // SHOW THE PREVIOUS PLAYLIST ITEM
-                        PreviousCurrent();
+                        PreviousCurrent(false);
                         e.Handled = true;
                         break;
                     case Key.PageDown:
                     case Key.Down: // SHOW THE NEXT PLAYLIST ITEM
-                        MoveCurrent();
+                        MoveCurrent(false);
                         e.Handled = true;
                         break;
                     case Key.Right: // GO TO FORWARD THE PLAYER TIME

@@ -53,18 +53,18 @@ namespace belreren.Pages.VideoPlayer
             // stopped. Both cases wait 500 ms before loading again.
             switch (RepeatMode)
             {
-                case RepeatModeKind.Series:
+                case RepeatModeKind.One:
                     // Without a current entry there is nothing to replay, so Series mode does
                     // nothing.
                     if (CurrentEntry != null)
                     {
                         await Task.Delay(500);
-                        await DispatcherHelper.RunAsyncOnUI(errorContext.RepeatOne);
+                        await DispatcherHelper.RunAsyncOnUI(RepeatOne);
                     }
                     break;
-                case RepeatModeKind.Next:
+                case RepeatModeKind.All:
                     await Task.Delay(500);
-                    await DispatcherHelper.RunAsyncOnUI(errorContext.RepeatAll);
+                    await DispatcherHelper.RunAsyncOnUI(RepeatAll);
                     break;
             }
         }
@@ -164,7 +164,7 @@ namespace belreren.Pages.VideoPlayer
                 // cancelled and cleared.
                 if (isSeries && Owner.IsLogoEnabled && Owner._logoCancelToken != null && !Owner._logoCancelToken.IsCancellationRequested)
                 {
-                    await Owner.UpdateLogo(UrlTypeEnum.Series, Owner._logoCancelToken.Token);
+                    await Owner.UpdateLogoAsync(Owner._logoCancelToken.Token, UrlTypeEnum.Series);
                 }
                 else
                 {

@@ -137,7 +137,7 @@ namespace belreren.Pages.VideoPlayer
             string pin = MainWindow.ConfigMng.Instance.Pin;
             // The PIN is asked only when one is configured and either the source name is empty or
             // categoryName contains one of the listed strings, compared without regard to case.
-            if (pin.Any() && (holder.AccountName == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "", "", "", "" }) != -1))
+            if (pin.Any() && (holder.AccountName == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "18+", "adult", "xxx", "for adult" }) != -1))
             {
                 var pinResult = await PinDialog.Show(pin, this);
                 // Yes continues. No shows _playerPinString, and any other result returns without a

@@ -775,11 +775,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                     AccountInfo.exp_date = exp.ParseUnixTimestampToString();
                 }
             }
-            // M3U and UserPass accounts get categorized lists, while every other portal type gets
+            // Mac and UserPass accounts get categorized lists, while every other portal type gets
             // one flat live list.
             switch (AccountType)
             {
-                case PortalType.M3U:
+                case PortalType.Mac:
                 case PortalType.UserPass:
                     // With no live entries only the live back button is hidden. The Live tab
                     // itself stays and receives an empty collection further down.
@@ -818,7 +818,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                         FavoriteTabItem.Visibility = Visibility.Collapsed;
                     }
                     // Hidden keeps the button's layout space while Collapsed removes it; UserPass
-                    // hides the button and M3U shows it.
+                    // hides the button and Mac shows it.
                     ReloadAccountButton.Visibility = ((AccountType == PortalType.UserPass) ? Visibility.Hidden : Visibility.Visible);
                     break;
                 default:
@@ -854,6 +854,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             // Without an account only the Live tab remains: account controls are hidden, logos are
             // disabled and the player agent is emptied.
             FavoriteName = StringExtensions.Empty;
+            AccountType = PortalType.None;
             AccBlock.Visibility = Visibility.Collapsed;
             AccNameBlock.Visibility = Visibility.Collapsed;
             ReloadAccountButton.Visibility = Visibility.Collapsed;

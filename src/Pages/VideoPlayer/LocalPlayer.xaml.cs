@@ -37,7 +37,7 @@ namespace belreren.Pages.VideoPlayer
 
                 _player.ShowText(_playerPlaybackStoppedString, 12);
                 var previousPosition = LiveSourceCollectionView.CurrentPosition;
-                if (RepeatMode == RepeatModeKind.RepeatOne)
+                if (RepeatMode == RepeatModeKind.One)
                 {
                     PlaySelectedCurrent();
                 }
@@ -48,16 +48,16 @@ namespace belreren.Pages.VideoPlayer
                         case PlayerListContent.None:
                             break;
                         case PlayerListContent.LiveView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.RepeatAll || previousPosition == LiveSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == LiveSourceCollectionView.CurrentPosition);
                             break;
                         case PlayerListContent.VodView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.RepeatAll || previousPosition == VodSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == VodSourceCollectionView.CurrentPosition);
                             break;
                         case PlayerListContent.SeriesView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.RepeatAll || previousPosition == SeriesSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == SeriesSourceCollectionView.CurrentPosition);
                             break;
                         case PlayerListContent.FavoriteView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.RepeatAll || previousPosition == FavoriteSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == FavoriteSourceCollectionView.CurrentPosition);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -80,7 +80,8 @@ namespace belreren.Pages.VideoPlayer
         private async void PlayerOnMediaLoaded(object sender, EventArgs e)
         {
             _streamInfoTimer?.Start();
-            await DispatcherHelper.InvokeAsync(ShowInfo);
+            await DispatcherHelper.InvokeAsync(OnMediaLoaded);
+            LoadTracksAsync();
         }
         private void PositionUpdateOnTick(object sender, EventArgs e)
         {
@@ -296,7 +297,7 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (entry.Url.IsNullOrEmpty())
                         {
-                            LiveItemSelected(entry.Id, entry.Title);
+                            ReloadRows(entry.Id, entry.Title);
                         }
                         else
                         {
@@ -321,7 +322,7 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (entry.Url.IsNullOrEmpty())
                         {
-                            VodItemSelected(entry.Id, entry.Title, _modeVod);
+                            SelectVodCategory(entry.Id, _modeVod, entry.Title);
                             _modeVod++;
                         }
                         else
@@ -347,12 +348,12 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (AccountType == PortalType.UserPass && entry.Url.IsNullOrEmpty() && _modeSeries < 3)
                         {
-                            SeriesItemSelected(entry.Id, entry.Id, entry.Title, _modeSeries);
+                            LoadPlaylistAsync(_modeSeries, entry.Id, entry.Title, entry.Id);
                             _modeSeries++;
                         }
-                        else if (AccountType == PortalType.Stalker && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
+                        else if (AccountType == PortalType.Mac && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
                         {
-                            SeriesItemSelected(entry.Id, entry.StreamType, entry.Title, _modeSeries);
+                            LoadPlaylistAsync(_modeSeries, entry.StreamType, entry.Title, entry.Id);
                             _modeSeries++;
                         }
                         else
@@ -429,7 +430,7 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (entry.Url.IsNullOrEmpty())
                         {
-                            LiveItemSelected(entry.Id, entry.Title);
+                            ReloadRows(entry.Id, entry.Title);
                         }
                         else
                         {
@@ -447,7 +448,7 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (entry.Url.IsNullOrEmpty())
                         {
-                            VodItemSelected(entry.Id, entry.Title, _modeVod);
+                            SelectVodCategory(entry.Id, _modeVod, entry.Title);
                             _modeVod++;
                         }
                         else
@@ -466,12 +467,12 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (AccountType == PortalType.UserPass && _modeSeries < 3 && entry.Url.IsNullOrEmpty())
                         {
-                            SeriesItemSelected(entry.Id, entry.Id, entry.Title, _modeSeries);
+                            LoadPlaylistAsync(_modeSeries, entry.Id, entry.Title, entry.Id);
                             _modeSeries++;
                         }
-                        else if (AccountType == PortalType.Stalker && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
+                        else if (AccountType == PortalType.Mac && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
                         {
-                            SeriesItemSelected(entry.Id, entry.StreamType, entry.Title, _modeSeries);
+                            LoadPlaylistAsync(_modeSeries, entry.StreamType, entry.Title, entry.Id);
                             _modeSeries++;
                         }
                         else
@@ -666,7 +667,7 @@ namespace belreren.Pages.VideoPlayer
 
         private void StopButton_Click(object sender, RoutedEventArgs e)
         {
-            RepeatMode = RepeatModeKind.RepeatOne;
+            RepeatMode = RepeatModeKind.One;
             CurrentEntry = null;
             if (_player != null)
             {
@@ -742,12 +743,13 @@ namespace belreren.Pages.VideoPlayer
 
         private async void AddFavorite_OnClick(object sender, RoutedEventArgs e)
         {
-            if (FavoriteSourceCollectionView.CurrentItem is M3UEntry current)
+            if (LiveSourceCollectionView.CurrentItem is M3UEntry current)
             {
                 current.IsFavorite = !current.IsFavorite;
                 if (current.IsFavorite)
                 {
                     _favoriteCollectionEntry.Add(current);
+                    FavoriteTabItem.Visibility = Visibility.Visible;
                     FavoriteSourceCollectionView.Refresh();
                     const string colHeaders = "#EXTM3U\n";
                     var genText = $"#EXTINF:{-1} tvg-id=\"{current.Id}\" tvg-name=\"{current.Title}\" tvg-logo=\"{current.LogoUrl}\" group-title=\"{current.Category}\"\n{current.Url}\n";
