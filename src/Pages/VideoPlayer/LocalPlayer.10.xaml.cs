@@ -482,7 +482,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         internal async Task LoadVodAsync()
         {
             PlaylistData data = Owner.AccountType == PortalType.UserPass
-                ? await XtreamClient.GetInstance().LoadChannelPlaylistAsync(AccountName, Owner._magCancelToken.Token)
+                ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(AccountName, Owner._magCancelToken.Token)
                 : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(AccountName, PageNumber, Owner._magCancelToken.Token);
 
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);

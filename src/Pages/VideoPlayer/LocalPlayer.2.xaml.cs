@@ -85,7 +85,7 @@ namespace belreren.Pages.VideoPlayer
                                 var url = filePath;
                                 // 如果 url 包含 dornetixnew，则使用 ffmpeg 设置的参数，如果不包含，使用 HttpClient 设置的参数
                                 var client = url.FastIndexOfIgnoreCase("dornetixnew") != -1 ? Constants.ConnectClient("ffmpeg/117.1") : Constants.ConnectClient(Constants.HttpClientUserAgent);
-                                var playlist = await M3uHelpers.GetM3ULinkContentAsync(url, client);
+                                var playlist = await M3UHelpers.GetM3ULinkContentAsync(url, client);
 
                                 // 如果任务被取消，则抛出异常
                                 _magCancelToken.Token.ThrowIfCancellationRequested();
@@ -236,7 +236,7 @@ namespace belreren.Pages.VideoPlayer
                                     var url = filePath;
                                     // 如果 url 包含 dornetixnew，则使用 ffmpeg 设置的参数，如果不包含，使用 HttpClient 设置的参数
                                     var client = url.FastIndexOfIgnoreCase("dornetixnew") != -1 ? Constants.ConnectClient("ffmpeg/117.1") : Constants.ConnectClient(Constants.HttpClientUserAgent);
-                                    var playlist = await M3uHelpers.GetM3ULinkContentAsync(url, client);
+                                    var playlist = await M3UHelpers.GetM3ULinkContentAsync(url, client);
 
                                     // 如果任务被取消，则抛出异常
                                     _magCancelToken.Token.ThrowIfCancellationRequested();

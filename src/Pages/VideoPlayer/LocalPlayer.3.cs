@@ -131,7 +131,7 @@ namespace belreren.Pages.VideoPlayer
                 // User/password accounts fetch the category through XtreamClient; every other
                 // account type goes through the playlist service with page 0.
                 PlaylistData playlist = AccountType == PortalType.UserPass
-                    ? await XtreamClient.GetInstance().FetchChannelsByCategoryAsync(category, _magCancelToken.Token)
+                    ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(category, _magCancelToken.Token)
                     : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(category, 0, _magCancelToken.Token);
 
                 // The collection change and page removal run on the UI thread at Send, the highest

@@ -280,7 +280,7 @@ namespace belreren.Pages.VideoPlayer
                 {
                     if (AccountType == PortalType.UserPass)
                     {
-                        playlist = await XtreamClient.GetInstance().LoadServerPlaylistAsync(null, _magCancelToken.Token);
+                        playlist = await XtreamClient.GetInstance().LoadChannelPlaylistAsync(null, _magCancelToken.Token);
                     }
                     else
                     {
@@ -291,7 +291,7 @@ namespace belreren.Pages.VideoPlayer
                 {
                     if (AccountType == PortalType.UserPass)
                     {
-                        playlist = await XtreamClient.GetInstance().LoadServerPlaylistAsync(url, _magCancelToken.Token);
+                        playlist = await XtreamClient.GetInstance().LoadChannelPlaylistAsync(url, _magCancelToken.Token);
                     }
                     else
                     {
