@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using belreren.Config;
 using belreren.M3U.Xtream.Entities;
 
 namespace belreren.Controls.Epg
@@ -64,7 +63,7 @@ namespace belreren.Controls.Epg
             set => SetValue(EpgDataProperty, value);
         }
 
-        /// <summary>The day shown: "Today", "Yesterday", "AfterYesterday", "OldYesterday", or empty for none.</summary>
+        /// <summary>The key of the day shown (ConstantStrings.EpgNameAny, which is "Today", and the other day keys), or empty for none.</summary>
         public string SelectedEpgData
         {
             get => (string)GetValue(SelectedEpgDataProperty);
@@ -134,14 +133,7 @@ namespace belreren.Controls.Epg
         private static void OnDayChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var view = (EpgTimeTable)d;
-            string key = view.SelectedEpgData switch
-            {
-                "Today" => ConstantStrings.EpgNameAny,
-                "Yesterday" => ConstantStrings.EpgNameYesterday,
-                "AfterYesterday" => ConstantStrings.EpgNameAfterYesterday,
-                "OldYesterday" => ConstantStrings.EpgNameOldYesterday,
-                _ => null
-            };
+            string key = view.SelectedEpgData;
             view.DayItems.ItemsSource = key != null && view.EpgData != null && view.EpgData.TryGetValue(key, out var items) ? items : null;
         }
 

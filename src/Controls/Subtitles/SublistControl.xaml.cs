@@ -104,16 +104,23 @@ namespace belreren.Controls.Subtitles
         {
             SubList.ItemsSource = null;
             StatusText.Text = "Searching...";
-            var found = await libmpv.OpenSubtitles.OpenSubtitlesClient.SearchAsync(SubSearchText);
-            var entries = new List<SubtitleEntry>();
-            if (found != null)
+            List<libmpv.OpenSubtitles.Models.Subtitles> found;
+            try
             {
-                foreach (var subtitle in found)
-                {
-                    var entry = new SubtitleEntry(subtitle);
-                    entry.DownloadCompleteAction += file => RaiseEvent(new DownloadedSubEventArgs(DownloadedSubEvent, file));
-                    entries.Add(entry);
-                }
+                found = await libmpv.OpenSubtitles.OpenSubtitlesClient.SearchAsync(SubSearchText);
+            }
+            catch (Exception)
+            {
+                StatusText.Text = "Search failed";
+                return;
+            }
+
+            var entries = new List<SubtitleEntry>();
+            foreach (var subtitle in found)
+            {
+                var entry = new SubtitleEntry(subtitle);
+                entry.DownloadCompleteAction += file => RaiseEvent(new DownloadedSubEventArgs(DownloadedSubEvent, file));
+                entries.Add(entry);
             }
             SubList.ItemsSource = entries;
             StatusText.Text = $"{entries.Count} found";
