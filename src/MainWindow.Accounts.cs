@@ -6,7 +6,6 @@ using System.Windows;
 using belreren.Classes;
 using belreren.Extensions;
 using belreren.M3U;
-using belreren.M3U.Mag;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream;
 using belreren.Pages.VideoPlayer;
