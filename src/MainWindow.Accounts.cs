@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
+using libmpv.Extensions;
 using System.Threading;
 using System.Windows;
 using belreren.Classes;

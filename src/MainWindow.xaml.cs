@@ -82,6 +82,14 @@ public partial class MainWindow : Window
         _content = DialogFrame;
         _Overlay.IsVisibleChanged += (s, e) => RootContent.Effect = _Overlay.IsVisible ? new BlurEffect { Radius = 8 } : null;
         AccountList.ItemsSource = ConfigMng.Instance.Accounts;
+        FrameContent.Navigated += (s, e) =>
+        {
+            // an emptied frame keeps no page in its journal
+            while (e.Content == null && FrameContent.CanGoBack)
+            {
+                FrameContent.RemoveBackEntry();
+            }
+        };
     }
 
     private async void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
@@ -167,12 +175,7 @@ public partial class MainWindow : Window
     /// <summary>Takes the player page off the window, back to the home view.</summary>
     public static void RemovePage()
     {
-        var frame = Instance.FrameContent;
-        frame.Content = null;
-        while (frame.CanGoBack)
-        {
-            frame.RemoveBackEntry();
-        }
+        Instance.FrameContent.Content = null;
         ShowContent();
     }
 
