@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using libmpv.Extensions;
 using System.Threading;
 using System.Windows;
+using libmpv.Extensions;
 using belreren.Classes;
 using belreren.Extensions;
 using belreren.M3U;
