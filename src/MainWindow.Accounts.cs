@@ -1,12 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Windows;
+using libmpv.Extensions;
 using belreren.Classes;
 using belreren.Extensions;
 using belreren.M3U;
-using belreren.M3U.Mag;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream;
 using belreren.Pages.VideoPlayer;
