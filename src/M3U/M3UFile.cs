@@ -46,7 +46,7 @@ public sealed class M3UFile : IM3UFile
 
     /// <summary>
     /// An Xtream playlist address (…/get.php?username=…&amp;password=…) answers its account
-    /// through player_api.php beside it; any other address has none (null).
+    /// through player_api.php beside it; a refused login or any other address has none (null).
     /// </summary>
     public async Task<MagUserInfo> GetUserInfoAsync(string url, string userAgent, CancellationToken ct)
     {
@@ -66,7 +66,8 @@ public sealed class M3UFile : IM3UFile
             using var json = JsonDocument.Parse(await Constants.ConnectClient(userAgent).GetStringAsync(api.Uri, ct));
             var user = json.RootElement.GetProperty("user_info");
             string Text(string name) => !user.TryGetProperty(name, out var value) || value.ValueKind == JsonValueKind.Null ? null : value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
-            return new MagUserInfo
+            // A refused login answers "auth": 0 and no account.
+            return Text("auth") == "0" ? null : new MagUserInfo
             {
                 status = Text("status"),
                 active_cons = Text("active_cons"),
