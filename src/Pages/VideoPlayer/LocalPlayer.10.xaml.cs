@@ -24,6 +24,7 @@ using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
 using belreren.Pages.Other;
+using MediaStream;
 
 namespace belreren.Pages.VideoPlayer;
 
@@ -44,6 +45,19 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private string UrlEntry => CurrentEntry?.Url;
 
     private PlaylistData PlaylistData { get; set; }
+
+    /// <summary>
+    /// The site records that OpenFile_Click and OpenClipboard_Click save for auto-play.
+    /// </summary>
+    private readonly MainWindow.Site _m3USite = new MainWindow.Site();
+
+    private readonly MainWindow.Site _xtreamCodesSite = new MainWindow.Site();
+
+    private string _playlistName;
+
+    private string _epgName;
+
+    private object _currentGroup;
 
     /// <summary>
     /// The open pipeline of PlayAsync: notes the list the entry comes from (tab order Live, VOD,
@@ -151,7 +165,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     private readonly PlayerElement LocalPlayerElement = new PlayerElement();
 
-    private object _vodMagListEntry;
+    private List<M3UEntry> _vodMagListEntry;
 
     private IList _vodFavoriteM3U8;
 
@@ -188,6 +202,47 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private sealed class PlayerElement
     {
         public string MrlValue;
+    }
+
+    /// <summary>
+    /// The media element of the unused AddAudioTrack and AddAudioDevice, with the stream
+    /// inspection they read: it stands closed, so they add nothing.
+    /// </summary>
+    private readonly MediaElementState MediaElement = new MediaElementState();
+
+    private readonly MediaInspection _metaInspect = new MediaInspection();
+
+    private readonly (int AudioStreamIndex, string) _configPaths = (0, null);
+
+    private sealed class MediaElementState
+    {
+        public PlayerEngine.PlayerState PlayerState = PlayerEngine.PlayerState.Closed;
+        public MediaElementPlayer MediaPlayer;
+        public string GetAudioId;
+        public string URL;
+    }
+
+    private sealed class MediaElementPlayer
+    {
+        public Dictionary<string, string> AudioTracks;
+        public (List<AudioDeviceInfo> AudioDeviceList, int) AudioDevice;
+    }
+
+    private sealed class MediaInspection
+    {
+        public List<string> GetAudioCodecs = new List<string>();
+        public List<string> BilSampleFmts = new List<string>();
+    }
+
+    /// <summary>
+    /// A bilingual audio stream chosen by its 1-based stream number (the item's Uid).
+    /// </summary>
+    private void AudioStream_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is MenuItem item)
+        {
+            _player.AudioTrack = item.Uid;
+        }
     }
 
     #endregion
