@@ -255,6 +255,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         menu.Items.Add(item);
     }
 
+    /// <summary>
+    /// The folder row of an Xtream category: no address, the category id as Id.
+    /// </summary>
+    private static M3UEntry CategoryRow(int index, XtreamCategory category, double logoSize, ImageSource logo, Visibility logoVisible, UrlTypeEnum urlType)
+    {
+        return new M3UEntry { Index = index, Title = category.category_name, LogoSize = logoSize, Logo = logo, LogoVisible = logoVisible, Id = category.category_id, UrlType = urlType };
+    }
+
     private sealed class EpgItemContext
     {
         public MagEpgItem EpgItem;
@@ -340,16 +348,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal void Apply()
         {
-            Owner.Owner._vodCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Category.category_name,
-                LogoSize = Owner.Ratio,
-                Logo = Owner.Icon,
-                LogoVisible = Owner.ItemVisibility,
-                Id = Category.category_id.ToString(),
-                UrlType = UrlTypeEnum.Vod
-            });
+            Owner.Owner._vodCollectionEntry.Add(CategoryRow(Index, Category, Owner.Ratio, Owner.Icon, Owner.ItemVisibility, UrlTypeEnum.Vod));
         }
     }
 
@@ -366,16 +365,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         internal void AddCategoryEntry()
         {
-            Context.Player._liveCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Category.category_name,
-                LogoSize = Context.LogoSize,
-                Logo = Context.Logo,
-                LogoVisible = Context.LogoVisibility,
-                Id = Category.category_id.ToString(),
-                UrlType = UrlTypeEnum.Live
-            });
+            Context.Player._liveCollectionEntry.Add(CategoryRow(Index, Category, Context.LogoSize, Context.Logo, Context.LogoVisibility, UrlTypeEnum.Live));
         }
     }
 
