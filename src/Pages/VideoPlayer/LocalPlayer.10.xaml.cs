@@ -294,18 +294,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal void ApplyChannel()
         {
-            ChannelState.Overlay.Owner._favoriteCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Channel.name,
-                Url = Channel.cmd,
-                LogoUrl = Channel.logo,
-                LogoSize = ChannelState.Position,
-                LogoVisible = ChannelState.Visibility,
-                Id = Channel.id,
-                UseHttpTmpLink = Channel.use_http_tmp_link,
-                UrlType = UrlTypeEnum.Live
-            });
+            var entry = PlaylistInfo.MagConvertToM3U8(Channel, Index, ChannelState.Overlay.Owner._favoriteCollectionEntry);
+            entry.LogoSize = ChannelState.Position;
+            entry.LogoVisible = ChannelState.Visibility;
         }
     }
 
