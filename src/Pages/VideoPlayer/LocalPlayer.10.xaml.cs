@@ -255,6 +255,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         menu.Items.Add(item);
     }
 
+    /// <summary>
+    /// The folder row of an Xtream category: no address, the category id as Id.
+    /// </summary>
+    private static M3UEntry CategoryRow(int index, XtreamCategory category, double logoSize, ImageSource logo, Visibility logoVisible, UrlTypeEnum urlType)
+    {
+        return new M3UEntry { Index = index, Title = category.category_name, LogoSize = logoSize, Logo = logo, LogoVisible = logoVisible, Id = category.category_id, UrlType = urlType };
+    }
+
     private sealed class EpgItemContext
     {
         public MagEpgItem EpgItem;
@@ -286,18 +294,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal void ApplyChannel()
         {
-            ChannelState.Overlay.Owner._favoriteCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Channel.name,
-                Url = Channel.cmd,
-                LogoUrl = Channel.logo,
-                LogoSize = ChannelState.Position,
-                LogoVisible = ChannelState.Visibility,
-                Id = Channel.id,
-                UseHttpTmpLink = Channel.use_http_tmp_link,
-                UrlType = UrlTypeEnum.Live
-            });
+            var entry = PlaylistInfo.MagConvertToM3U8(Channel, Index, ChannelState.Overlay.Owner._favoriteCollectionEntry);
+            entry.LogoSize = ChannelState.Position;
+            entry.LogoVisible = ChannelState.Visibility;
         }
     }
 
@@ -340,16 +339,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal void Apply()
         {
-            Owner.Owner._vodCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Category.category_name,
-                LogoSize = Owner.Ratio,
-                Logo = Owner.Icon,
-                LogoVisible = Owner.ItemVisibility,
-                Id = Category.category_id.ToString(),
-                UrlType = UrlTypeEnum.Vod
-            });
+            Owner.Owner._vodCollectionEntry.Add(CategoryRow(Index, Category, Owner.Ratio, Owner.Icon, Owner.ItemVisibility, UrlTypeEnum.Vod));
         }
     }
 
@@ -366,16 +356,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         internal void AddCategoryEntry()
         {
-            Context.Player._liveCollectionEntry.Add(new M3UEntry
-            {
-                Index = Index,
-                Title = Category.category_name,
-                LogoSize = Context.LogoSize,
-                Logo = Context.Logo,
-                LogoVisible = Context.LogoVisibility,
-                Id = Category.category_id.ToString(),
-                UrlType = UrlTypeEnum.Live
-            });
+            Context.Player._liveCollectionEntry.Add(CategoryRow(Index, Category, Context.LogoSize, Context.Logo, Context.LogoVisibility, UrlTypeEnum.Live));
         }
     }
 
