@@ -282,7 +282,13 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal async Task LoadAllAsync()
         {
-            await Items.ForEachAsync<M3UEntry>((entry, index) => DispatcherHelper.RunAsyncOnUI(() => Owner._favoriteCollectionEntry.Add(entry), DispatcherPriority.Send), 1);
+            await Items.ForEachAsync<M3UEntry>((entry, index) => DispatcherHelper.RunAsyncOnUI(() =>
+            {
+                // Rows read back from the favourites file carry no logo size or visibility.
+                entry.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+                entry.LogoVisible = Owner.IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed;
+                Owner._favoriteCollectionEntry.Add(entry);
+            }, DispatcherPriority.Send), 1);
         }
     }
 

@@ -3,9 +3,9 @@
 // reads (loaded, playing, paused, volume, mute, tracks, position, subtitle settings, recording) and raises
 // the events a player raises, on the thread that created it. Load opens a local file that exists or an
 // http(s) address that answers: MediaLoaded, then MediaResumed when playback starts; anything else gives
-// MediaError with the reason. The position runs with the clock while playing. With no decoder the
-// duration is unknown (0, as for a live stream), so the media never reaches its end and MediaFinished is
-// never raised. Without a picture there is no snapshot (TakeSnapshot throws), and recording is kept as a
+// MediaError with the reason. The position runs with the clock while playing. The duration of a local
+// file is read from its headers (TagLibSharp); when the position reaches it, MediaFinished is raised. An
+// address has no known duration (0, as for a live stream) and never finishes. Without a picture there is no snapshot (TakeSnapshot throws), and recording is kept as a
 // state only; no file is written.
 using System;
 using System.Collections.Generic;
@@ -29,13 +29,12 @@ namespace libmpv.Player
         private double _volume = 100d;
         private int _loadId;
         private bool _paused;
+        private Timer _endTimer;
 
         public event EventHandler MediaLoaded;
         public event EventHandler MediaPaused;
         public event EventHandler MediaResumed;
-#pragma warning disable CS0067 // never raised: the stand-in never reaches the end of a media (see the top)
         public event EventHandler MediaFinished;
-#pragma warning restore CS0067
         public event EventHandler<MpvErrorEventArgs> MediaError;
 
         public bool Loop { get; set; }
@@ -49,7 +48,7 @@ namespace libmpv.Player
         public bool IsPlaying => IsMediaLoaded && !_paused;
         public bool IsPausedForCache { get; private set; }
         public bool IsRecording { get; private set; }
-        public double Duration => 0d;
+        public double Duration { get; private set; }
         public string MediaTitle { get; private set; }
         public string CurrentUrl { get; private set; }
         public string UserAgent { get; set; }
@@ -134,12 +133,15 @@ namespace libmpv.Player
             Task.Run(async () =>
             {
                 string error = await CheckSourceAsync(url, userAgent, proxy, timeout);
+                double duration = error == null ? ReadDuration(url) : 0d;
                 bool playing;
                 lock (_gate)
                 {
                     if (id != _loadId) return;
                     IsPausedForCache = false;
                     IsMediaLoaded = error == null;
+                    Duration = duration;
+                    if (duration > 0d) _endTimer = new Timer(CheckEnd, id, 500, 500);
                     playing = IsPlaying;
                     if (playing) _clock.Start();
                 }
@@ -151,6 +153,33 @@ namespace libmpv.Player
                 Raise(MediaLoaded, EventArgs.Empty);
                 Raise(playing ? MediaResumed : MediaPaused, EventArgs.Empty);
             });
+        }
+
+        /// <summary>The length of a local media file from its headers; 0 when it is not known.</summary>
+        private static double ReadDuration(string url)
+        {
+            try
+            {
+                using (TagLib.File file = TagLib.File.Create(url))
+                    return file.Properties?.Duration.TotalSeconds ?? 0d;
+            }
+            catch (Exception)
+            {
+                return 0d;
+            }
+        }
+
+        /// <summary>Raises MediaFinished when the playing position reaches the duration, and pauses at the end.</summary>
+        private void CheckEnd(object loadId)
+        {
+            lock (_gate)
+            {
+                if ((int)loadId != _loadId || !IsPlaying || Position < Duration) return;
+                _paused = true;
+                _position = Duration;
+                _clock.Reset();
+            }
+            Raise(MediaFinished, EventArgs.Empty);
         }
 
         private static async Task<string> CheckSourceAsync(string url, string userAgent, string proxy, int timeoutSeconds)
@@ -229,6 +258,9 @@ namespace libmpv.Player
             IsPausedForCache = false;
             IsRecording = false;
             _position = 0d;
+            Duration = 0d;
+            _endTimer?.Dispose();
+            _endTimer = null;
             _clock.Reset();
             _subtitles.Clear();
             SubtitleTrack = null;
