@@ -3,6 +3,7 @@
 // Usage: dotnet run --project stubs/portal -- 8123 [path/to/portal.json]
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -88,7 +89,26 @@ public sealed class Server : IDisposable
         {
             return (200, "application/json", Mac.Answer(Data["mac"], Query.Merge(request, body), request.Headers));
         }
-        return (404, "text/plain", "not found");
+        return Stream(path.Trim('/').Split('/'));
+    }
+
+    /// <summary>
+    /// A stream address: the stand-in has no media, so a stream it would serve answers with an empty
+    /// MPEG-TS body. Xtream's /live|movie|series/user/password/id.ext needs a known user; the MAC
+    /// portal's /live|vod|archive/… addresses are the ones create_link gives.
+    /// </summary>
+    private (int, string, string) Stream(string[] parts)
+    {
+        bool xtream = parts.Length == 4 && parts[0] is "live" or "movie" or "series";
+        if (xtream && Data["xtream"]["users"].AsArray().Any(u => (string)u["username"] == parts[1] && (string)u["password"] == parts[2]))
+        {
+            return (200, "video/mp2t", "");
+        }
+        if (parts.Length == 2 && parts[0] is "live" or "vod" || parts.Length == 4 && parts[0] is "vod" or "archive")
+        {
+            return (200, "video/mp2t", "");
+        }
+        return (xtream ? 403 : 404, "text/plain", "not found");
     }
 
     public void Dispose()
