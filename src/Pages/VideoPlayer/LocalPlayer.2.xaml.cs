@@ -157,6 +157,7 @@ namespace belreren.Pages.VideoPlayer
                                         NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), msg);
                                     });
                                 }
+                                DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                             }, _magCancelToken.Token);
                         }
                         break;
@@ -308,6 +309,7 @@ namespace belreren.Pages.VideoPlayer
                                             NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), msg);
                                         });
                                     }
+                                    DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                 }, _magCancelToken.Token);
                             }
                             break;

@@ -781,7 +781,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private void RemoveFavorite_OnClick(object sender, RoutedEventArgs e)
+        private async void RemoveFavorite_OnClick(object sender, RoutedEventArgs e)
         {
             if (FavoriteSourceCollectionView.CurrentItem is M3UEntry current && _favoriteCollectionEntry.Count > 0)
             {
@@ -790,6 +790,7 @@ namespace belreren.Pages.VideoPlayer
                 {
                     _favoriteCollectionEntry.RemoveAt(index);
                     FavoriteSourceCollectionView.Refresh();
+                    await Parser.Parser.FileSaveAsync(_favoriteCollectionEntry, MainWindow.ConfigMng.RoamingDir, "Favorites", AccNameBlock.Text.GetSafeFileName('_'), ".m3u");
                 }
 
                 if (_favoriteCollectionEntry.Count == 0)
