@@ -83,7 +83,7 @@ namespace belreren.Pages.VideoPlayer
                 }
             }
 
-            if (LibMpv.IsNullOrEmpty(genre))
+            if (!LibMpv.IsNullOrEmpty(genre))
             {
                 NotificationMessage = _playerGenreString + "200,202,466,444,455,11210".ToByte2String(100)
                      + genre;
