@@ -255,7 +255,13 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Hours = now.Hour;
                 DigClock.Minutes = now.Minute;
                 DigClock.Seconds = now.Second;
-                GetStoryboardResource<Storyboard>(StringResources.GetString(772627566)).Clone().Begin(DigClock);
+                try
+                {
+                    GetStoryboardResource<Storyboard>(StringResources.GetString(772627566)).Clone().Begin(DigClock);
+                }
+                catch
+                {
+                }
                 _clockTtimer.Start();
             }
 
