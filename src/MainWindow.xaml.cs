@@ -82,6 +82,8 @@ public partial class MainWindow : Window
         _content = DialogFrame;
         _Overlay.IsVisibleChanged += (s, e) => RootContent.Effect = _Overlay.IsVisible ? new BlurEffect { Radius = 8 } : null;
         AccountList.ItemsSource = ConfigMng.Instance.Accounts;
+        // the player's settings (volume, repeat, clock, audio device) are kept when the window closes
+        Closing += (s, e) => ConfigMng.SaveConfig();
         FrameContent.Navigated += (s, e) =>
         {
             // an emptied frame keeps no page in its journal

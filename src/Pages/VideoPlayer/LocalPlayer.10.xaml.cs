@@ -61,11 +61,17 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     /// <summary>
     /// The open pipeline of PlayAsync: notes the list the entry comes from (tab order Live, VOD,
-    /// Series, Favourites), so the end of playback moves on in that list, then opens it.
+    /// Series, Favourites), and makes the entry that list's current row, so the end of playback
+    /// replays it or moves on from it, then opens it.
     /// </summary>
     private async Task ServiceTasksAsync(CancellationToken token)
     {
         PageContent = (PlayerListContent)(PlaylistTabs.SelectedIndex + 1);
+        var view = new[] { LiveSourceCollectionView, VodSourceCollectionView, SeriesSourceCollectionView, FavoriteSourceCollectionView }[PlaylistTabs.SelectedIndex];
+        if (view.Contains(CurrentEntry))
+        {
+            view.MoveCurrentTo(CurrentEntry);
+        }
         if (!token.IsCancellationRequested)
         {
             await InitMediaUrl(CurrentEntry);
@@ -250,7 +256,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private static void AddTrackMenuItem(MenuItem menu, RoutedEventHandler click, KeyValuePair<string, string> track, string selectedTrack)
     {
         if (!StringExtensions.Any(track.Key)) return;
-        var item = new MenuItem { Header = track.Key, IsChecked = selectedTrack == track.Value };
+        var item = new MenuItem { Header = track.Key, IsChecked = selectedTrack == track.Key };
         item.Click += click;
         menu.Items.Add(item);
     }

@@ -403,6 +403,7 @@ namespace belreren.Pages.VideoPlayer
             if (_player != null && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+                e.Handled = true;
                 DropFiles(files);
             }
         }

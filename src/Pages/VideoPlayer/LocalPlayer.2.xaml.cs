@@ -330,6 +330,7 @@ namespace belreren.Pages.VideoPlayer
                                     _player.AddSubtitle(filePath);
 
                                     DispatcherHelper.CheckBeginInvokeOnUI(() => { NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.SubtitleHasUploadedString) + $":{filePath.SafeFileName()}"; });
+                                    DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                 });
                             }
 
