@@ -34,6 +34,7 @@ public partial class MainWindow
             }
             else
             {
+                MagClient.Instance.Logout();
                 var client = XtreamClient.GetInstance();
                 client.UserAgent = account.UserAgent;
                 client.HttpProxy = account.HttpProxy;
@@ -44,7 +45,10 @@ public partial class MainWindow
             var favorites = Path.Combine(ConfigMng.RoamingDir, "Favorites", account.Name.GetSafeFileName('_') + ".m3u");
             if (data?.Entry != null && File.Exists(favorites))
             {
-                data.FavoriteEntry = await M3UFile.Instance.LoadFromFileAsync(favorites, ct);
+                var entries = await M3UFile.Instance.LoadFromFileAsync(favorites, ct);
+                // favourites are live rows: they carry what the live rows of the account's kind carry
+                entries.ForEach(entry => { if (string.IsNullOrEmpty(account.Username)) entry.UseHttpTmpLink = 1; else entry.StreamType = "live"; });
+                data.FavoriteEntry = entries;
             }
         }
         catch (Exception ex)

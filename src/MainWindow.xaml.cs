@@ -204,6 +204,12 @@ public partial class MainWindow : Window
         {
             return;
         }
+        // the dialog makes MAC accounts only: an account with a user name is edited in config.json
+        if (!string.IsNullOrEmpty(ConfigMng.Instance.Accounts[index].Username))
+        {
+            StatusText.Text = "An Xtream account is edited in config.json, with the program closed: " + ConfigMng.Instance.Accounts[index].Name;
+            return;
+        }
         var result = await AddAccountDialog.Show(ConfigMng.Instance.Accounts[index], true);
         if (result?.Result == AccountButtonResult.Yes)
         {

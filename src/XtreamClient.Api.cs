@@ -3,7 +3,8 @@
  * account's username and password and an action, through PostOrGetJsonAsync (a form body when
  * RequestMethod is Post, the address's query when it is Get). The load contexts turn the answers
  * into M3UEntry rows the way BuildUrl reads them: the stream id in Url, the path segment in
- * StreamType, and the container extension of films and episodes in Id.
+ * StreamType, the container extension of films and episodes in Id, and an episode's series id in
+ * CatId.
  */
 using System;
 using System.Threading;
@@ -189,6 +190,8 @@ public sealed partial class XtreamClient
 
     private sealed partial class SeriesInfoLoadContext
     {
+        public string SeriesId;
+
         internal void AddSeason(KeyValuePair<string, List<XtreamSeriesEpisode>> season)
         {
             if (this.OnEpisode == null)
@@ -208,6 +211,7 @@ public sealed partial class XtreamClient
                 LogoSize = this.LogoSize,
                 LogoVisible = this.LogoVisibility,
                 Id = episode.container_extension,
+                CatId = this.SeriesId,
                 StreamType = "series",
                 UrlType = UrlTypeEnum.Series
             });

@@ -261,6 +261,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
     {
         SeriesInfoLoadContext context = new SeriesInfoLoadContext();
         context.CancellationToken = ct;
+        context.SeriesId = seriesId;
         if (this.BaseUrl.IsNullOrEmpty() || seriesId.IsNullOrEmpty())
         {
             return new PlaylistData(null, null, null, null, null, PortalType.UserPass, null);

@@ -50,6 +50,17 @@ public class MagClientTests : IClassFixture<PortalFixture>
     }
 
     [Fact]
+    public async Task AccountInfoIsAnsweredOnlyWhileTheAccountIsOpen()
+    {
+        await LoginAsync();
+        Assert.Equal("Active", (await MagClient.Instance.LoadPlayerAPI(null, CancellationToken.None)).status);
+
+        MagClient.Instance.Logout();
+
+        Assert.Null(await MagClient.Instance.LoadPlayerAPI(null, CancellationToken.None));
+    }
+
+    [Fact]
     public async Task ChannelLinkComesWithItsGuide()
     {
         await LoginAsync();

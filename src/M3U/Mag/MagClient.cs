@@ -176,11 +176,21 @@ public sealed class MagClient : PlaylistProvider
     }
 
     /// <summary>
-    /// The account's information (status, expiry, connections).
+    /// Ends the session of the open account: nothing is answered for it until the next login.
+    /// </summary>
+    public void Logout()
+    {
+        _account = null;
+        _token = null;
+        PlaylistInfo.IsMagAccount = false;
+    }
+
+    /// <summary>
+    /// The open account's information (status, expiry, connections); null when no MAC account is open.
     /// </summary>
     public async Task<MagUserInfo> LoadPlayerAPI(string url, CancellationToken ct)
     {
-        return Read<MagUserInfo>(await RequestAsync("type=account_info&action=get_main_info", ct));
+        return _account == null ? null : Read<MagUserInfo>(await RequestAsync("type=account_info&action=get_main_info", ct));
     }
 
     /// <summary>

@@ -500,7 +500,8 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     /// <summary>
     /// The VOD load of SelectVodCategory: the category's rows fill the VOD list through
-    /// PlaylistLoadContext2, then the logos load.
+    /// PlaylistLoadContext2, then the logos load. A MAC film category is asked as page 1 or more,
+    /// page 0 being a live genre.
     /// </summary>
     private sealed class PlaylistHolder
     {
@@ -531,7 +532,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         {
             PlaylistData data = Owner.AccountType == PortalType.UserPass
                 ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(AccountName, Owner._magCancelToken.Token)
-                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(AccountName, PageNumber, Owner._magCancelToken.Token);
+                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(AccountName, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
 
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);
 

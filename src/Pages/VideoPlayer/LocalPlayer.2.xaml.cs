@@ -613,6 +613,7 @@ namespace belreren.Pages.VideoPlayer
             RepeatMode = RepeatModeKind.Off;
 
             CurrentEntry = null;
+            PlaylistServiceLocator.GetInstance().Logout();
             MainWindow.ConfigMng.SaveConfig();
             MainWindow.Log.Write("Player has closed");
             if (Videoview != null)
@@ -718,7 +719,7 @@ namespace belreren.Pages.VideoPlayer
                         switch (CurrentEntry?.UrlType)
                         {
                             case UrlTypeEnum.Vod:
-                                var flag = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(id.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Id.ParseLong(), json); });
+                                var flag = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(CurrentEntry.Url.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Url.ParseLong(), json); });
                                 if (flag)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
@@ -732,7 +733,7 @@ namespace belreren.Pages.VideoPlayer
 
                                 break;
                             case UrlTypeEnum.Series:
-                                flag = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(id.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(CurrentEntry.Id.ParseLong(), json); });
+                                flag = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(catId.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(catId.ParseLong(), json); });
                                 if (flag)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
