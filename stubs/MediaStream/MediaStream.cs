@@ -1,6 +1,6 @@
 // Stand-in for the stream-inspection library MediaStream, which is not part of this program's source.
-// src/ names it only in LocalPlayer.3.cs, in code that nothing calls. The bilingual-stream inspector
-// reads no stream: it finds no bilingual streams.
+// The page's audio-track loader takes the player state and the bilingual-stream inspector from it. The
+// inspector reads no stream: it finds no bilingual streams.
 using System;
 using System.Collections.Generic;
 

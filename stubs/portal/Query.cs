@@ -1,3 +1,5 @@
+// Stand-in for the IPTV middleware: the parameters of a request to its MAC portal or Xtream player API,
+// read from the address and the form body.
 using System;
 using System.Collections.Generic;
 using System.Net;

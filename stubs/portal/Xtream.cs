@@ -1,6 +1,6 @@
 // Stand-in for the Xtream player API (player_api.php) of the IPTV middleware, answering from the
 // "xtream" section of portal.json: the account check, the categories, the streams of a category,
-// a series' episodes by season and a stream's short EPG. Stream addresses are answered in Program.cs.
+// a series' episodes by season and a stream's short EPG. Stream addresses are answered by the Server.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;

@@ -111,7 +111,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     #endregion
 
-    #region Keyboard navigation of the lists (LocalPlayer.2.xaml.cs)
+    #region Keyboard navigation of the lists
 
     /// <summary>
     /// The selected tab, in the order of MainWindow.PlayerPage, and its DataGrid.
@@ -167,7 +167,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     #endregion
 
-    #region Members of the unused loaders (LoadM3U, LoadM3UAndOpenFileAsync, LoadVodCategories, CategoryView, EpgLoad)
+    #region Members of the M3U, VOD category, guide and audio-track loaders
 
     private readonly PlayerElement LocalPlayerElement = new PlayerElement();
 
@@ -211,7 +211,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The media element of the unused AddAudioTrack and AddAudioDevice, with the stream
+    /// The media element of AddAudioTrack and AddAudioDevice, with the stream
     /// inspection they read: it stands closed, so they add nothing.
     /// </summary>
     private readonly MediaElementState MediaElement = new MediaElementState();

@@ -71,8 +71,8 @@ namespace belreren.Pages.VideoPlayer
             // Prompts only when a PIN is configured; with no PIN set, every group loads directly.
             if (LibMpv.Any(pinValue) && (category == _reload_start || LibMpv.IndexOfAnyArrayInsensitive(genre, new[] { "18+", "adult", "xxx", "for adult" }) != -1))
             {
-                // Any result other than OK aborts the reload. Only No sets the PIN notification
-                // message; any other non-OK result returns without a message.
+                // Any result other than Yes aborts the reload. Only No sets the PIN notification
+                // message; any other result returns without a message.
                 if (await PinDialog.Show(pinValue, this) is MsgBoxResult d1 && d1 != MsgBoxResult.Yes)
                 {
                     if (d1 == MsgBoxResult.No)
@@ -239,7 +239,7 @@ namespace belreren.Pages.VideoPlayer
                 return;
             }
 
-            // Xtream path: listings come from GetSimpleDataTable using the shared fetch token.
+            // Xtream path: listings come from FetchEpgAsync using the shared fetch token.
             XtreamEpgListings res = await XtreamClient.GetInstance()
                 .FetchEpgAsync(m3UEntry.Id, _magCancelToken.Token);
 

@@ -49,12 +49,12 @@ namespace belreren.Pages.VideoPlayer
                 await DispatcherHelper.RunAsyncOnUI(errorContext.HandlePlayerError);
             }
 
-            // Series replays the current entry and Next moves on. Any other mode leaves playback
+            // One replays the current entry and All moves on. Any other mode leaves playback
             // stopped. Both cases wait 500 ms before loading again.
             switch (RepeatMode)
             {
                 case RepeatModeKind.One:
-                    // Without a current entry there is nothing to replay, so Series mode does
+                    // Without a current entry there is nothing to replay, so One mode does
                     // nothing.
                     if (CurrentEntry != null)
                     {

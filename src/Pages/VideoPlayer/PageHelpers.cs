@@ -1,6 +1,6 @@
 /*
  * Small helpers that only the player page calls: capture file paths, time and address texts,
- * the logo loader of the series lists, and the tree and list helpers of its unused loaders.
+ * the logo loader of the series lists, and the tree and list helpers of its loaders.
  */
 using System;
 using System.Collections.Generic;
@@ -114,9 +114,8 @@ namespace belreren.Helpers
     }
 
     /// <summary>
-    /// Holds the page's mouse-wheel handler. The first commit keeps only its subscription
-    /// (LocalPlayer.2.cs), not its body: it leaves the wheel to the controls under the pointer
-    /// (the video's wheel sets the volume, LocalPlayer.2.cs VideoviewOnVideoMouseWheel).
+    /// Holds the page's mouse-wheel handler, which does nothing: the wheel is left to the controls
+    /// under the pointer (the video's wheel sets the volume through VideoviewOnVideoMouseWheel).
     /// </summary>
     public sealed class AspectItemMatcher
     {
