@@ -67,7 +67,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private async Task ServiceTasksAsync(CancellationToken token)
     {
         PageContent = (PlayerListContent)(PlaylistTabs.SelectedIndex + 1);
-        var view = new[] { LiveSourceCollectionView, VodSourceCollectionView, SeriesSourceCollectionView, FavoriteSourceCollectionView }[PlaylistTabs.SelectedIndex];
+        var view = _playerSourceViews[(int)_currentPlayerPage];
         if (view.Contains(CurrentEntry))
         {
             view.MoveCurrentTo(CurrentEntry);
@@ -114,18 +114,20 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     #region Keyboard navigation of the lists
 
     /// <summary>
-    /// The selected tab, in the order of MainWindow.PlayerPage, and its DataGrid.
+    /// The selected tab, in the order of MainWindow.PlayerPage, its DataGrid and its view.
     /// </summary>
     private MainWindow.PlayerPage _currentPlayerPage => (MainWindow.PlayerPage)PlaylistTabs.SelectedIndex;
 
     private DataGrid[] _playerDataGrid => new[] { LiveDataGrid, VodDataGrid, SeriesDataGrid, FavoriteDataGrid };
+
+    private ICollectionView[] _playerSourceViews => new[] { LiveSourceCollectionView, VodSourceCollectionView, SeriesSourceCollectionView, FavoriteSourceCollectionView };
 
     /// <summary>
     /// Gives the selected tab's DataGrid its collection view back.
     /// </summary>
     private void SwitchPlayerSource()
     {
-        _playerDataGrid[(int)_currentPlayerPage].ItemsSource = new[] { LiveSourceCollectionView, VodSourceCollectionView, SeriesSourceCollectionView, FavoriteSourceCollectionView }[(int)_currentPlayerPage];
+        _playerDataGrid[(int)_currentPlayerPage].ItemsSource = _playerSourceViews[(int)_currentPlayerPage];
     }
 
     /// <summary>

@@ -791,7 +791,10 @@ namespace belreren.Pages.VideoPlayer
                     _favoriteCollectionEntry.RemoveAt(index);
                     // the row, and the live row it was added from, are no longer marked as favourites
                     current.IsFavorite = false;
-                    foreach (var row in _liveCollectionEntry) if (row.Title == current.Title && row.Url == current.Url) row.IsFavorite = false;
+                    foreach (var row in _liveCollectionEntry)
+                    {
+                        if (row.Title == current.Title && row.Url == current.Url) row.IsFavorite = false;
+                    }
                     FavoriteSourceCollectionView.Refresh();
                     await Parser.Parser.FileSaveAsync(_favoriteCollectionEntry, MainWindow.ConfigMng.RoamingDir, "Favorites", AccNameBlock.Text.GetSafeFileName('_'), ".m3u");
                 }
