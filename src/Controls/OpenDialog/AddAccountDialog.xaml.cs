@@ -22,6 +22,9 @@ namespace belreren.Controls.OpenDialog
     {
         private static AccountDialogResult _result;
         private static volatile bool _isRunning;
+        // Counts the dialogs made; a wait ends early when a later dialog replaces its own.
+        private static volatile int _shown;
+        private readonly int _id = ++_shown;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="AddAccountDialog"/> class.
@@ -123,20 +126,27 @@ namespace belreren.Controls.OpenDialog
                 });
                 _isRunning = false;
             }
+            var id = 0;
             DispatcherHelper.CheckInvokeOnUI(() => 
             {
                 MainWindow.Instance._Overlay.Visibility = Visibility.Visible;
                 MainWindow._content.Navigate(new AddAccountDialog(account, isEdit));
+                id = _shown;
             });
 
             _isRunning = true;
             await Task.Run(async () =>
             {
-                while (_isRunning)
+                while (_isRunning && id == _shown)
                 {
                     await Task.Delay(100);
                 }
             });
+            if (id != _shown)
+            {
+                // A later Show replaced this dialog and waits for its own.
+                return new AccountDialogResult(AccountButtonResult.Cancel, null);
+            }
 
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
@@ -375,7 +385,10 @@ namespace belreren.Controls.OpenDialog
 
         ~AddAccountDialog()
         {
-            _isRunning = false;
+            if (_id == _shown)
+            {
+                _isRunning = false;
+            }
         }
     }
 }

@@ -22,6 +22,9 @@ namespace belreren.Controls.OpenDialog
         private static MsgBoxResult? _result = null;
         private static LocalPlayer _localPlayer;
         private static volatile bool _isRunning;
+        // Counts the dialogs made; a wait ends early when a later dialog replaces its own.
+        private static volatile int _shown;
+        private readonly int _id = ++_shown;
 
         public async static Task<MsgBoxResult> Show(string password, LocalPlayer lp)
         {
@@ -36,22 +39,29 @@ namespace belreren.Controls.OpenDialog
             }
             
 
+            var id = 0;
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
                 _localPlayer = lp;
 
                 _localPlayer.AddPage(new PinDialog(password));
+                id = _shown;
             });
 
             _isRunning = true;
             await Task.Run(async () =>
             {
-                while (_isRunning)
+                while (_isRunning && id == _shown)
                 {
                     await Task.Delay(100);
                 }
             });
-            
+            if (id != _shown)
+            {
+                // A later Show removed this dialog and waits for its own.
+                return MsgBoxResult.Cancel;
+            }
+
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
                 _localPlayer.RemovePage();
@@ -85,7 +95,10 @@ namespace belreren.Controls.OpenDialog
 
         ~PinDialog()
         {
-            _isRunning = false;
+            if (_id == _shown)
+            {
+                _isRunning = false;
+            }
         }
     }
 }
