@@ -30,13 +30,18 @@ namespace belreren.Extensions
             return url.IsHttp() ? await Task.Run(async () =>
             {
                 // The image is read whole and frozen here, so the UI thread can show it; a failed
-                // download gives the default logo.
+                // download, or one that outlasts a timeout above 0 (ms), gives the default logo.
                 try
                 {
+                    using var timeoutToken = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                    if (timeout > 0)
+                    {
+                        timeoutToken.CancelAfter(timeout);
+                    }
                     using var request = new HttpRequestMessage(HttpMethod.Get, url);
                     request.Headers.TryAddWithoutValidation("User-Agent", userAgent);
-                    using var response = await Client.SendAsync(request, ct);
-                    var bf = BitmapFrame.Create(new MemoryStream(await response.Content.ReadAsByteArrayAsync(ct)), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    using var response = await Client.SendAsync(request, timeoutToken.Token);
+                    var bf = BitmapFrame.Create(new MemoryStream(await response.Content.ReadAsByteArrayAsync(timeoutToken.Token)), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     bf.Freeze();
                     return (ImageSource)bf;
                 }
