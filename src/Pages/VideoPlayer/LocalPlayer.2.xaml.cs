@@ -567,10 +567,14 @@ namespace belreren.Pages.VideoPlayer
             LogoImg.Visibility = Visibility.Collapsed;
             LogoImg.Source = null;
 
+            // Loads still running are cancelled before their sources are released.
+            _playCancelToken?.Cancel();
             _playCancelToken?.Dispose();
             _playCancelToken = null;
+            _magCancelToken?.Cancel();
             _magCancelToken?.Dispose();
             _magCancelToken = null;
+            _logoCancelToken?.Cancel();
             _logoCancelToken?.Dispose();
             _logoCancelToken = null;
 
@@ -1236,10 +1240,10 @@ namespace belreren.Pages.VideoPlayer
                 }
             }
 
-            // 启用计划定时器
-            if (RecSchedule.IsStart)
+            // 启用计划定时器; with only an end time, recording starts now and stops then
+            if (RecSchedule.IsStart || eDate.HasValue)
             {
-                var sDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
+                var sDate = RecSchedule.IsStart ? new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0) : DateTime.MinValue;
                 if (sDate > dateTime.AddMinutes(-1))
                 {
                     SchedulerService.ScheduleRecording(sDate, eDate);

@@ -273,7 +273,7 @@ namespace belreren.Pages.VideoPlayer
                         start_timestamp = c.start_timestamp,
                         stop_timestamp = c.stop_timestamp,
                         t_time = c.start,
-                        t_time_to = !LibMpv.IsNullOrEmpty(c.end) ? c.stop : c.end
+                        t_time_to = !LibMpv.IsNullOrEmpty(c.end) ? c.end : c.stop
                     });
                 });
             }
@@ -318,9 +318,22 @@ namespace belreren.Pages.VideoPlayer
                     ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(accountName, _magCancelToken.Token)
                     : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(accountName, pageNumber, _magCancelToken.Token);
 
-                await DispatcherHelper.InvokeSynchronouslyOnUI(async () =>
-                 (NavigationExtensions.FindParentOfType<ContentControl>(this) as MainWindow)
-                .FrameContent.Navigate(new Pages.Generic.LoadSourcesFailed(LastLoginState())), DispatcherPriority.Send);
+                // A load that gives rows fills the VOD list and closes the wait page; one that
+                // gives none closes the wait page and shows the load-failed page.
+                if (playlistData?.Entry != null)
+                {
+                    await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = new PlaylistHolder { Owner = this, WaitPage = pl }, Data = playlistData }.RefreshAsync, DispatcherPriority.Send);
+                }
+                else
+                {
+                    await DispatcherHelper.InvokeSynchronouslyOnUI(async () =>
+                    {
+                        pl.IsArcsActive = false;
+                        RemovePage();
+                        (NavigationExtensions.FindParentOfType<ContentControl>(this) as MainWindow)
+                            .FrameContent.Navigate(new Pages.Generic.LoadSourcesFailed(LastLoginState()));
+                    }, DispatcherPriority.Send);
+                }
 
                 // Cancelling the finished fetch's source and nulling it lets the next load start
                 // with a fresh one.
@@ -511,6 +524,8 @@ namespace belreren.Pages.VideoPlayer
                 }
                 else if (_metaInspect.GetAudioCodecs.Count > 1)
                 {
+                    // Old items are removed before the streams are added.
+                    AudioTrackMenu.Items.Clear();
                     // The using block disposes the bilingual inspector once its items have been
                     // built.
                     using (XtreamBilingual xtreamBilingual = new XtreamBilingual(_configPaths.AudioStreamIndex, MediaElement.URL))
@@ -535,7 +550,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     if (LibMpv.Any(bilSampleFmt))
                                     {
-                                        itemHeader += $"[{bilSampleFmt.GetSafeRange(streamInfo.Value.IndexValue)}]";
+                                        itemHeader += $"[{bilSampleFmt.ElementAtOrDefault(streamInfo.Value.IndexValue)}]";
                                     }
                                 }
 

@@ -287,7 +287,7 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 if (isTvArchive && _epgDictionary.TryGetValue(entry.Id, out var archiveEpg))
                                 {
-                                    var epgs1 = archiveEpg.Value[ConstantStrings.EpgNameAny];
+                                    var epgs1 = archiveEpg.Value.GetValueOrDefault(ConstantStrings.EpgNameAny);
                                     var epg = epgs1?.FirstOrDefaultEnumerable(y => !y.isEmpty);
                                     if (epg != null)
                                     {

@@ -248,16 +248,19 @@ namespace belreren.Pages.VideoPlayer
             PleaseWait waitPage = null;
             waitPage = new PleaseWait((s, e) =>
             {
-                if (_magCancelToken != null && !_magCancelToken.IsCancellationRequested)
+                // Each source is read once: the load task may clear the field meanwhile.
+                var magCancelToken = _magCancelToken;
+                if (magCancelToken != null && !magCancelToken.IsCancellationRequested)
                 {
-                    _magCancelToken.Cancel();
+                    magCancelToken.Cancel();
                 }
 
                 // The overlay's cancel also stops logo loading, because logos are fetched later in
                 // the same task.
-                if (_logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
+                var logoCancelToken = _logoCancelToken;
+                if (logoCancelToken != null && !logoCancelToken.IsCancellationRequested)
                 {
-                    _logoCancelToken.Cancel();
+                    logoCancelToken.Cancel();
                 }
 
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>

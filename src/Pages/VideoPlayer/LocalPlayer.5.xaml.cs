@@ -351,7 +351,7 @@ namespace belreren.Pages.VideoPlayer
                             IsCaptureInProgress = true;
                             try
                             {
-                                if (MainWindow.ConfigMng.Instance.SnapshotsLocation.IsNullOrEmpty()) MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Documents", "BELREREN");
+                                if (MainWindow.ConfigMng.Instance.SnapshotsLocation.IsNullOrEmpty()) MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BELREREN");
                                 _player.TakeSnapshot(MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath("CAPTURE_PICTURE_FAILED", "CAPTURE_PICTURE_FAILED_SAVE_DIRECTORY"));
                                 NotificationMessage = LanguageManager.GetLanguageValue("CAPTURE_PICTURE_SUCCEED");
                             }

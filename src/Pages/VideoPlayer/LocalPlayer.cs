@@ -732,11 +732,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         _playerAspectRatioString = LanguageManager.GetLanguageValue("playerAspectRatio");
         if (MaxVolume == 0.0)
         {
-            MaxVolume = MainWindow.ConfigMng.Instance.MaxVolume;
+            _maxVolume = MainWindow.ConfigMng.Instance.MaxVolume;
         }
-        // Writes the field and configuration directly instead of going through VolumePlayer, whose
-        // setter needs _player, which is still null here. For example, a stored volume of 150 with
-        // a maximum of 100 leaves both at 100.
+        // Writes the fields and configuration directly instead of going through MaxVolume and
+        // VolumePlayer, whose setters need _player, which is still null here. For example, a
+        // stored volume of 150 with a maximum of 100 leaves both at 100.
         if (VolumePlayer > MaxVolume)
         {
             MainWindow.ConfigMng.Instance.Volume = MaxVolume;

@@ -36,7 +36,6 @@ namespace belreren.Pages.VideoPlayer
                 }
 
                 _player.ShowText(_playerPlaybackStoppedString, 12);
-                var previousPosition = LiveSourceCollectionView.CurrentPosition;
                 if (RepeatMode == RepeatModeKind.One)
                 {
                     PlaySelectedCurrent();
@@ -48,16 +47,16 @@ namespace belreren.Pages.VideoPlayer
                         case PlayerListContent.None:
                             break;
                         case PlayerListContent.LiveView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == LiveSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All);
                             break;
                         case PlayerListContent.VodView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == VodSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All);
                             break;
                         case PlayerListContent.SeriesView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == SeriesSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All);
                             break;
                         case PlayerListContent.FavoriteView:
-                            MoveCurrent(RepeatMode == RepeatModeKind.All || previousPosition == FavoriteSourceCollectionView.CurrentPosition);
+                            MoveCurrent(RepeatMode == RepeatModeKind.All);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -69,7 +68,7 @@ namespace belreren.Pages.VideoPlayer
         {
             await DispatcherHelper.InvokeAsync(() =>
             {
-                _player.ShowText(string.Format(LanguageManager.GetLanguageValue(5) + UrlExtensions.HideUrl(UrlEntry)), 1);
+                _player.ShowText(LanguageManager.GetLanguageValue(5) + UrlExtensions.HideUrl(UrlEntry), 1);
                 GridResizeGrip.Visibility = Visibility.Collapsed;
                 GridNotification.Visibility = Visibility.Collapsed;
                 FullChannelName.Text = "MPV Player - libmpv (GPU-API VO)";
@@ -164,7 +163,7 @@ namespace belreren.Pages.VideoPlayer
             if (e.OriginalSource is MagEpgDataTableItem menu)
             {
                 string title = menu.name.IsNullOrEmpty() ? (CurrentEntry?.Title ?? string.Empty) : menu.name;
-                string name = CurrentEntry?.Title ?? string.Empty;
+                string logoUrl = CurrentEntry?.LogoUrl ?? string.Empty;
                 double logoSize = MainWindow.ConfigMng.Instance.LogoSize;
                 Visibility logoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed;
                 ImageSource logo = IsLogoEnabled ? BitmapExtensions.DefaultFolderBitmapLogo : null;
@@ -175,7 +174,7 @@ namespace belreren.Pages.VideoPlayer
                     Index = idx,
                     Title = title,
                     Url = url,
-                    LogoUrl = name,
+                    LogoUrl = logoUrl,
                     LogoSize = logoSize,
                     Logo = logo,
                     LogoVisible = logoVisible,
@@ -667,7 +666,8 @@ namespace belreren.Pages.VideoPlayer
 
         private void StopButton_Click(object sender, RoutedEventArgs e)
         {
-            RepeatMode = RepeatModeKind.One;
+            // Off until the next open restores the saved mode, so the stop plays nothing more.
+            RepeatMode = RepeatModeKind.Off;
             CurrentEntry = null;
             if (_player != null)
             {
