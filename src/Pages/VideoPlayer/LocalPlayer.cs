@@ -56,7 +56,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     /// </summary>
     private readonly object _screenshotSyncLock = new object();
 
-    private readonly object _openeningSyncLock = new object();
+    private readonly object _openingSyncLock = new object();
 
     private readonly object _userinfoSyncLock = new object();
 
@@ -215,7 +215,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     private bool _isUserInfoOpen;
 
-    private bool _isOpeneningUrl;
+    private bool _isOpeningUrl;
 
     private ListCollectionView _liveSourceCollectionView;
 
@@ -671,16 +671,16 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         get
         {
-            lock (_openeningSyncLock)
+            lock (_openingSyncLock)
             {
-                return _isOpeneningUrl;
+                return _isOpeningUrl;
             }
         }
         set
         {
-            lock (_openeningSyncLock)
+            lock (_openingSyncLock)
             {
-                _isOpeneningUrl = value;
+                _isOpeningUrl = value;
             }
         }
     }
