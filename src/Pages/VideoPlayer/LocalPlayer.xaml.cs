@@ -147,7 +147,7 @@ namespace belreren.Pages.VideoPlayer
         {
             GridResizeGrip.Visibility = Visibility.Collapsed;
             NotificationMessage = ToggleFullscreenState ? _playerRestoreScreenString : _playerFullscreenString;
-            _screenState = (int)MainWindow.SwitchState(MainWindow.MainWindowState.ToggleFullscreen);
+            _screenState = MainWindow.SwitchState(MainWindow.MainWindowState.ToggleFullscreen);
             ToggleFullscreenState = _screenState == 1;
             FocusManager.SetIsFocusScope(this, true);
             FocusManager.SetFocusedElement(this, this);
@@ -160,15 +160,15 @@ namespace belreren.Pages.VideoPlayer
 
         private void EpgTimeTableView_OnTimeTableSelectedItem(object sender, RoutedEventArgs e)
         {
-            if (e.OriginalSource is MagEpgDataTableItem menu)
+            if (e.OriginalSource is MagEpgDataTableItem programme)
             {
-                string title = menu.name.IsNullOrEmpty() ? (CurrentEntry?.Title ?? string.Empty) : menu.name;
+                string title = programme.name.IsNullOrEmpty() ? (CurrentEntry?.Title ?? string.Empty) : programme.name;
                 string logoUrl = CurrentEntry?.LogoUrl ?? string.Empty;
                 double logoSize = MainWindow.ConfigMng.Instance.LogoSize;
                 Visibility logoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed;
                 ImageSource logo = IsLogoEnabled ? BitmapExtensions.DefaultFolderBitmapLogo : null;
                 int idx = _liveCollectionEntry.Count + 1;
-                string url = HttpTimeShiftEpg + menu.id + "?s-";
+                string url = HttpTimeShiftEpg + programme.id + "?s-";
                 PlayAsync(new M3UEntry
                 {
                     Index = idx,
@@ -178,7 +178,7 @@ namespace belreren.Pages.VideoPlayer
                     LogoSize = logoSize,
                     Logo = logo,
                     LogoVisible = logoVisible,
-                    Id = menu.ch_id,
+                    Id = programme.ch_id,
                     Series = null,
                     StreamType = null,
                     Description = null,
@@ -231,11 +231,10 @@ namespace belreren.Pages.VideoPlayer
         }
         private static string FixUrl(string url)
         {
-            var indexOfQuick = url.IndexOfQuick(' ');
-            if (indexOfQuick != -1)
+            var spaceIndex = url.IndexOfQuick(' ');
+            if (spaceIndex != -1)
             {
-                var num = url.Length - indexOfQuick;
-                return url.UnsafeSubstring(indexOfQuick, num).TrimFast();
+                return url.UnsafeSubstring(spaceIndex, url.Length - spaceIndex).TrimFast();
             }
 
             return url.TrimFast();
@@ -708,7 +707,7 @@ namespace belreren.Pages.VideoPlayer
 
         private void AlwaysTopIcon_Click(object sender, RoutedEventArgs e)
         {
-            _screenState = (int)MainWindow.SwitchState(MainWindow.MainWindowState.TogglePiP);
+            _screenState = MainWindow.SwitchState(MainWindow.MainWindowState.TogglePiP);
             GridResizeGrip.Visibility = _screenState == 0 ? Visibility.Visible : Visibility.Collapsed;
             var state = _screenState == 0 ? LanguageManager.GetLanguageValue(46) : LanguageManager.GetLanguageValue(45);
             NotificationMessage = _playerPiPString + " " + state;
@@ -751,25 +750,24 @@ namespace belreren.Pages.VideoPlayer
                     _favoriteCollectionEntry.Add(current);
                     FavoriteTabItem.Visibility = Visibility.Visible;
                     FavoriteSourceCollectionView.Refresh();
-                    const string colHeaders = "#EXTM3U\n";
+                    const string m3uHeader = "#EXTM3U\n";
                     var genText = $"#EXTINF:{-1} tvg-id=\"{current.Id}\" tvg-name=\"{current.Title}\" tvg-logo=\"{current.LogoUrl}\" group-title=\"{current.Category}\"\n{current.Url}\n";
                     FavoriteSourceCollectionView.MoveCurrentToLast();
                     FavoriteDataGrid.ScrollIntoView(FavoriteSourceCollectionView.CurrentItem);
                     var safeFileName = AccNameBlock.Text.GetSafeFileName('_');
-                    safeFileName.FileAppendAllText(MainWindow.ConfigMng.RoamingDir, "Favorites", ".m3u", colHeaders);
+                    safeFileName.FileAppendAllText(MainWindow.ConfigMng.RoamingDir, "Favorites", ".m3u", m3uHeader);
                     await Parser.Parser.FileSaveAsync(_favoriteCollectionEntry, MainWindow.ConfigMng.RoamingDir, "Favorites", safeFileName, ".m3u");
                 }
                 else
                 {
-                    var exist = Favorites.Favorites.ExistInFavorites(current);
-                    if (exist.Count > 0)
+                    var favoriteLines = Favorites.Favorites.ExistInFavorites(current);
+                    if (favoriteLines.Count > 0)
                     {
-                        var lastLine = exist[exist.Count - 1];
+                        var lastLine = favoriteLines[favoriteLines.Count - 1];
                         var safeFileName = AccNameBlock.Text.GetSafeFileName('_');
-                        var result = safeFileName.RemoveLastTextLines(MainWindow.ConfigMng.RoamingDir, "Favorites", ".m3u", lastLine);
-                        if (result)
+                        if (safeFileName.RemoveLastTextLines(MainWindow.ConfigMng.RoamingDir, "Favorites", ".m3u", lastLine))
                         {
-                            var index = _favoriteCollectionEntry.IndexOfEnumerable<M3UEntry>(m3U3UEntry => m3U3UEntry.Title == current.Title && m3U3UEntry.Url == current.Url);
+                            var index = _favoriteCollectionEntry.IndexOfEnumerable<M3UEntry>(entry => entry.Title == current.Title && entry.Url == current.Url);
                             if (index != -1)
                             {
                                 _favoriteCollectionEntry.RemoveAt(index);
@@ -785,7 +783,7 @@ namespace belreren.Pages.VideoPlayer
         {
             if (FavoriteSourceCollectionView.CurrentItem is M3UEntry current && _favoriteCollectionEntry.Count > 0)
             {
-                var index = _favoriteCollectionEntry.IndexOfEnumerable<M3UEntry>(m3U3UEntry => m3U3UEntry == current);
+                var index = _favoriteCollectionEntry.IndexOfEnumerable<M3UEntry>(entry => entry == current);
                 if (index != -1)
                 {
                     _favoriteCollectionEntry.RemoveAt(index);
