@@ -142,9 +142,9 @@ namespace belreren.Pages.VideoPlayer
                                         case M3U_SourceType.VOD:
                                         case M3U_SourceType.Series:
                                         default:
-                                            // Extention is not supported.
-                                            var format = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
-                                            NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), format);
+                                            // Only live playlists are opened here.
+                                            var message = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
+                                            NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), message);
                                             break;
                                     }
                                 }
@@ -212,8 +212,8 @@ namespace belreren.Pages.VideoPlayer
                 if (foundIdx != -1)
                 {
                     // 先判断是否包含 . 没有包含则是直播流
-                    var st = filePath.FastIndexOfIgnoreCase("m3u8") != -1 ? ".m3u8" : filePath.SafeExtension();
-                    switch (st.FastToUpper())
+                    var ext = filePath.FastIndexOfIgnoreCase("m3u8") != -1 ? ".m3u8" : filePath.SafeExtension();
+                    switch (ext.FastToUpper())
                     {
                         case ".M3U":
                             {
@@ -294,9 +294,9 @@ namespace belreren.Pages.VideoPlayer
                                             case M3U_SourceType.VOD:
                                             case M3U_SourceType.Series:
                                             default:
-                                                // Extention is not supported.
-                                                var format = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
-                                                NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), format);
+                                                // Only live playlists are opened here.
+                                                var message = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
+                                                NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), message);
                                                 break;
                                         }
                                     }
@@ -723,8 +723,8 @@ namespace belreren.Pages.VideoPlayer
                         switch (CurrentEntry?.UrlType)
                         {
                             case UrlTypeEnum.Vod:
-                                var flag = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(CurrentEntry.Url.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Url.ParseLong(), json); });
-                                if (flag)
+                                var updated = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(CurrentEntry.Url.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Url.ParseLong(), json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.VodKey})";
@@ -737,8 +737,8 @@ namespace belreren.Pages.VideoPlayer
 
                                 break;
                             case UrlTypeEnum.Series:
-                                flag = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(catId.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(catId.ParseLong(), json); });
-                                if (flag)
+                                updated = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(catId.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(catId.ParseLong(), json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.SeriesKey})";
@@ -752,8 +752,8 @@ namespace belreren.Pages.VideoPlayer
                                 break;
                             case UrlTypeEnum.Live:
                                 // 更新全部直播信息
-                                flag = await MainWindow.CloudDb.Live.GetLiveStreamsAsync(json => { MainWindow.CloudDb.Live.UpdateLiveStreamAll(json); });
-                                if (flag)
+                                updated = await MainWindow.CloudDb.Live.GetLiveStreamsAsync(json => { MainWindow.CloudDb.Live.UpdateLiveStreamAll(json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.LiveKey})";
@@ -981,7 +981,7 @@ namespace belreren.Pages.VideoPlayer
 
         #endregion
 
-        #region UI Conctrol Events
+        #region UI Control Events
 
         private void FileStreamInfo_Click(object sender, RoutedEventArgs e)
         {
@@ -1111,8 +1111,8 @@ namespace belreren.Pages.VideoPlayer
                         {
                             var endDate = RecSchedule.EndDate;
                             var endTime = new TimeSpan(RecSchedule.EndHour, RecSchedule.EndMinute, 0);
-                            var nRecTime = (int)(new DateTime(endDate.Year, endDate.Month, endDate.Day) + endTime - DateTime.Now).TotalSeconds;
-                            RecRemaining.Text = FormatTimeHelper.ConvertSecToTime(nRecTime);
+                            var remainingSeconds = (int)(new DateTime(endDate.Year, endDate.Month, endDate.Day) + endTime - DateTime.Now).TotalSeconds;
+                            RecRemaining.Text = FormatTimeHelper.ConvertSecToTime(remainingSeconds);
                             RecRemaining.Visibility = Visibility.Visible;
                         }
                     });
@@ -1225,7 +1225,7 @@ namespace belreren.Pages.VideoPlayer
                 SchedulerService.ClearSchedules();
             }
 
-            var dateTime = DateTime.Now;
+            var now = DateTime.Now;
             DateTime? eDate;
             eDate = null;
 
@@ -1234,7 +1234,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 // 判断终止时间是否已经超过当前时间
                 var endDateTime = new DateTime(endDate.Year, endDate.Month, endDate.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0);
-                if (endDateTime > dateTime)
+                if (endDateTime > now)
                 {
                     eDate = endDateTime;
                 }
@@ -1244,7 +1244,7 @@ namespace belreren.Pages.VideoPlayer
             if (RecSchedule.IsStart || eDate.HasValue)
             {
                 var sDate = RecSchedule.IsStart ? new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0) : DateTime.MinValue;
-                if (sDate > dateTime.AddMinutes(-1))
+                if (sDate > now.AddMinutes(-1))
                 {
                     SchedulerService.ScheduleRecording(sDate, eDate);
                     RecRemaining.Text = $@"录像开始时间：{sDate.ToString(CultureInfo.InvariantCulture)}";
@@ -1254,7 +1254,7 @@ namespace belreren.Pages.VideoPlayer
                 else if (eDate.HasValue)
                 {
                     // 开始时间比当前时间还小
-                    SchedulerService.ScheduleRecording(dateTime, eDate);
+                    SchedulerService.ScheduleRecording(now, eDate);
                     RecRemaining.Visibility = Visibility.Visible;
                     _recTimer.Start();
                 }
@@ -1345,7 +1345,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        #region Equalizer Timer Tick
+        #region Equalizer Button
 
         private void EqualizerButton_OnClick(object sender, RoutedEventArgs e)
         {
