@@ -372,8 +372,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 // 复制到剪贴板
                 System.Windows.Clipboard.SetData(System.Windows.DataFormats.Text, _player.CurrentUrl);
-                var msgStr = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
-                NotificationMessage = msgStr;
+                NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
             }
         }
 
@@ -450,7 +449,7 @@ namespace belreren.Pages.VideoPlayer
         {
             if (sender is MenuItem menuItem)
             {
-                var control = (DigClock.ContextMenu as ContextMenu);
+                var clockMenu = DigClock.ContextMenu;
                 var nextIndex = menuItem.Uid.ParseInt();
                 switch (nextIndex)
                 {
@@ -477,25 +476,24 @@ namespace belreren.Pages.VideoPlayer
                 }
 
                 var currDig = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-                if (control != null && currDig < 4 && nextIndex < 4)
+                if (clockMenu != null && currDig < 4 && nextIndex < 4)
                 {
                     // 改变时钟的checkbox选项
-                    ((MenuItem)control.Items[currDig]).IsChecked = false;
-                    ((MenuItem)control.Items[nextIndex]).IsChecked = true;
+                    ((MenuItem)clockMenu.Items[currDig]).IsChecked = false;
+                    ((MenuItem)clockMenu.Items[nextIndex]).IsChecked = true;
                 }
 
                 MainWindow.ConfigMng.Instance.DigitalClockAlignment = nextIndex;
             }
         }
 
-        private void CheckedAspectMenu(string src)
+        private void CheckedAspectMenu(string aspectRatio)
         {
             for (var i = 0; i < AspectMenu.Items.Count; i++)
             {
                 if (AspectMenu.Items[i] is MenuItem item)
                 {
-                    var menuStr = item.Header.ToString();
-                    item.IsChecked = menuStr == src;
+                    item.IsChecked = item.Header.ToString() == aspectRatio;
                 }
             }
         }
@@ -708,8 +706,7 @@ namespace belreren.Pages.VideoPlayer
                         {
                             // 复制到剪贴板
                             System.Windows.Clipboard.SetData(System.Windows.DataFormats.Text, _player.CurrentUrl);
-                            var msgStr = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
-                            NotificationMessage = msgStr;
+                            NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
                         }
                     }
 
@@ -1133,7 +1130,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
-                    case 0:
+                    case (int)RepeatModeKind.Off:
                         // change to repeat one.
                         RepeatMode = RepeatModeKind.One;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.One;
@@ -1141,7 +1138,7 @@ namespace belreren.Pages.VideoPlayer
                         NotificationMessage = _repeatOneString;
                         MainWindow.Log.Write("Change repeat mode to repeat once.");
                         break;
-                    case 1:
+                    case (int)RepeatModeKind.One:
                         // change to repeat all.
                         RepeatMode = RepeatModeKind.All;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.All;
