@@ -142,9 +142,9 @@ namespace belreren.Pages.VideoPlayer
                                         case M3U_SourceType.VOD:
                                         case M3U_SourceType.Series:
                                         default:
-                                            // Extention is not supported.
-                                            var format = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
-                                            NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), format);
+                                            // Only live playlists are opened here.
+                                            var message = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
+                                            NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), message);
                                             break;
                                     }
                                 }
@@ -212,8 +212,8 @@ namespace belreren.Pages.VideoPlayer
                 if (foundIdx != -1)
                 {
                     // 先判断是否包含 . 没有包含则是直播流
-                    var st = filePath.FastIndexOfIgnoreCase("m3u8") != -1 ? ".m3u8" : filePath.SafeExtension();
-                    switch (st.FastToUpper())
+                    var ext = filePath.FastIndexOfIgnoreCase("m3u8") != -1 ? ".m3u8" : filePath.SafeExtension();
+                    switch (ext.FastToUpper())
                     {
                         case ".M3U":
                             {
@@ -294,9 +294,9 @@ namespace belreren.Pages.VideoPlayer
                                             case M3U_SourceType.VOD:
                                             case M3U_SourceType.Series:
                                             default:
-                                                // Extention is not supported.
-                                                var format = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
-                                                NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), format);
+                                                // Only live playlists are opened here.
+                                                var message = LanguageManager.GetLanguageValue(LanguageStrJsons.NotValidPlaylistString);
+                                                NotificationMessage = string.Format(LanguageManager.GetLanguageValue(LanguageStrJsons.ErrorTypeString), message);
                                                 break;
                                         }
                                     }
@@ -372,8 +372,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 // 复制到剪贴板
                 System.Windows.Clipboard.SetData(System.Windows.DataFormats.Text, _player.CurrentUrl);
-                var msgStr = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
-                NotificationMessage = msgStr;
+                NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
             }
         }
 
@@ -450,7 +449,7 @@ namespace belreren.Pages.VideoPlayer
         {
             if (sender is MenuItem menuItem)
             {
-                var control = (DigClock.ContextMenu as ContextMenu);
+                var clockMenu = DigClock.ContextMenu;
                 var nextIndex = menuItem.Uid.ParseInt();
                 switch (nextIndex)
                 {
@@ -477,25 +476,24 @@ namespace belreren.Pages.VideoPlayer
                 }
 
                 var currDig = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-                if (control != null && currDig < 4 && nextIndex < 4)
+                if (clockMenu != null && currDig < 4 && nextIndex < 4)
                 {
                     // 改变时钟的checkbox选项
-                    ((MenuItem)control.Items[currDig]).IsChecked = false;
-                    ((MenuItem)control.Items[nextIndex]).IsChecked = true;
+                    ((MenuItem)clockMenu.Items[currDig]).IsChecked = false;
+                    ((MenuItem)clockMenu.Items[nextIndex]).IsChecked = true;
                 }
 
                 MainWindow.ConfigMng.Instance.DigitalClockAlignment = nextIndex;
             }
         }
 
-        private void CheckedAspectMenu(string src)
+        private void CheckedAspectMenu(string aspectRatio)
         {
             for (var i = 0; i < AspectMenu.Items.Count; i++)
             {
                 if (AspectMenu.Items[i] is MenuItem item)
                 {
-                    var menuStr = item.Header.ToString();
-                    item.IsChecked = menuStr == src;
+                    item.IsChecked = item.Header.ToString() == aspectRatio;
                 }
             }
         }
@@ -708,8 +706,7 @@ namespace belreren.Pages.VideoPlayer
                         {
                             // 复制到剪贴板
                             System.Windows.Clipboard.SetData(System.Windows.DataFormats.Text, _player.CurrentUrl);
-                            var msgStr = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
-                            NotificationMessage = msgStr;
+                            NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.CopiedToClipboardString);
                         }
                     }
 
@@ -723,8 +720,8 @@ namespace belreren.Pages.VideoPlayer
                         switch (CurrentEntry?.UrlType)
                         {
                             case UrlTypeEnum.Vod:
-                                var flag = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(CurrentEntry.Url.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Url.ParseLong(), json); });
-                                if (flag)
+                                var updated = await MainWindow.CloudDb.Vod.GetVodStreamInfoAsync(CurrentEntry.Url.ParseLong(), json => { MainWindow.CloudDb.Vod.UpdateVodStreamInfo(CurrentEntry.Url.ParseLong(), json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.VodKey})";
@@ -737,8 +734,8 @@ namespace belreren.Pages.VideoPlayer
 
                                 break;
                             case UrlTypeEnum.Series:
-                                flag = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(catId.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(catId.ParseLong(), json); });
-                                if (flag)
+                                updated = await MainWindow.CloudDb.Series.GetSeriesInfoAsync(catId.ParseLong(), json => { MainWindow.CloudDb.Series.UpdateSeriesInfo(catId.ParseLong(), json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.SeriesKey})";
@@ -752,8 +749,8 @@ namespace belreren.Pages.VideoPlayer
                                 break;
                             case UrlTypeEnum.Live:
                                 // 更新全部直播信息
-                                flag = await MainWindow.CloudDb.Live.GetLiveStreamsAsync(json => { MainWindow.CloudDb.Live.UpdateLiveStreamAll(json); });
-                                if (flag)
+                                updated = await MainWindow.CloudDb.Live.GetLiveStreamsAsync(json => { MainWindow.CloudDb.Live.UpdateLiveStreamAll(json); });
+                                if (updated)
                                 {
                                     var msg = LanguageManager.GetLanguageValue(LanguageStrJsons.PlaylistUpdateSucceeded);
                                     NotificationMessage = $@"{msg} ({LanguageStrJsons.LiveKey})";
@@ -981,7 +978,7 @@ namespace belreren.Pages.VideoPlayer
 
         #endregion
 
-        #region UI Conctrol Events
+        #region UI Control Events
 
         private void FileStreamInfo_Click(object sender, RoutedEventArgs e)
         {
@@ -1111,8 +1108,8 @@ namespace belreren.Pages.VideoPlayer
                         {
                             var endDate = RecSchedule.EndDate;
                             var endTime = new TimeSpan(RecSchedule.EndHour, RecSchedule.EndMinute, 0);
-                            var nRecTime = (int)(new DateTime(endDate.Year, endDate.Month, endDate.Day) + endTime - DateTime.Now).TotalSeconds;
-                            RecRemaining.Text = FormatTimeHelper.ConvertSecToTime(nRecTime);
+                            var remainingSeconds = (int)(new DateTime(endDate.Year, endDate.Month, endDate.Day) + endTime - DateTime.Now).TotalSeconds;
+                            RecRemaining.Text = FormatTimeHelper.ConvertSecToTime(remainingSeconds);
                             RecRemaining.Visibility = Visibility.Visible;
                         }
                     });
@@ -1133,7 +1130,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
-                    case 0:
+                    case (int)RepeatModeKind.Off:
                         // change to repeat one.
                         RepeatMode = RepeatModeKind.One;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.One;
@@ -1141,7 +1138,7 @@ namespace belreren.Pages.VideoPlayer
                         NotificationMessage = _repeatOneString;
                         MainWindow.Log.Write("Change repeat mode to repeat once.");
                         break;
-                    case 1:
+                    case (int)RepeatModeKind.One:
                         // change to repeat all.
                         RepeatMode = RepeatModeKind.All;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.All;
@@ -1225,7 +1222,7 @@ namespace belreren.Pages.VideoPlayer
                 SchedulerService.ClearSchedules();
             }
 
-            var dateTime = DateTime.Now;
+            var now = DateTime.Now;
             DateTime? eDate;
             eDate = null;
 
@@ -1234,7 +1231,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 // 判断终止时间是否已经超过当前时间
                 var endDateTime = new DateTime(endDate.Year, endDate.Month, endDate.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0);
-                if (endDateTime > dateTime)
+                if (endDateTime > now)
                 {
                     eDate = endDateTime;
                 }
@@ -1244,7 +1241,7 @@ namespace belreren.Pages.VideoPlayer
             if (RecSchedule.IsStart || eDate.HasValue)
             {
                 var sDate = RecSchedule.IsStart ? new DateTime(startDate.Year, startDate.Month, startDate.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0) : DateTime.MinValue;
-                if (sDate > dateTime.AddMinutes(-1))
+                if (sDate > now.AddMinutes(-1))
                 {
                     SchedulerService.ScheduleRecording(sDate, eDate);
                     RecRemaining.Text = $@"录像开始时间：{sDate.ToString(CultureInfo.InvariantCulture)}";
@@ -1254,7 +1251,7 @@ namespace belreren.Pages.VideoPlayer
                 else if (eDate.HasValue)
                 {
                     // 开始时间比当前时间还小
-                    SchedulerService.ScheduleRecording(dateTime, eDate);
+                    SchedulerService.ScheduleRecording(now, eDate);
                     RecRemaining.Visibility = Visibility.Visible;
                     _recTimer.Start();
                 }
@@ -1345,7 +1342,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        #region Equalizer Timer Tick
+        #region Equalizer Button
 
         private void EqualizerButton_OnClick(object sender, RoutedEventArgs e)
         {
