@@ -238,8 +238,7 @@ namespace belreren.Pages.VideoPlayer
 
                         try
                         {
-                            var rMode = MainWindow.ConfigMng.Instance.RepeatMode;
-                            switch (rMode)
+                            switch (MainWindow.ConfigMng.Instance.RepeatMode)
                             {
                                 case 0:
                                     RepeatMode = RepeatModeKind.Off;
@@ -287,8 +286,8 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 if (isTvArchive && _epgDictionary.TryGetValue(entry.Id, out var archiveEpg))
                                 {
-                                    var epgs1 = archiveEpg.Value.GetValueOrDefault(ConstantStrings.EpgNameAny);
-                                    var epg = epgs1?.FirstOrDefaultEnumerable(y => !y.isEmpty);
+                                    var todayEpg = archiveEpg.Value.GetValueOrDefault(ConstantStrings.EpgNameAny);
+                                    var epg = todayEpg?.FirstOrDefaultEnumerable(y => !y.isEmpty);
                                     if (epg != null)
                                     {
                                         _epgItemTemp = new MagEpgItem
@@ -318,16 +317,16 @@ namespace belreren.Pages.VideoPlayer
                                 if (AccountType == PortalType.Mac && !isTvArchive)
                                 {
                                     var utcNow = UnixtimeExtensions.UtcNow;
-                                    var dtMinus0 = utcNow.ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                    if (_epgDictionary.TryGetValue(entry.Id, out var valueEpg) && valueEpg.Key == dtMinus0)
+                                    var todayDate = utcNow.ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                    if (_epgDictionary.TryGetValue(entry.Id, out var valueEpg) && valueEpg.Key == todayDate)
                                     {
                                             EpgTimeTableView.EpgData = new Dictionary<string, List<MagEpgDataTableItem>>(valueEpg.Value);
                                             EpgTimeTableView.YesterdayVisibility = valueEpg.Value.ContainsKey(ConstantStrings.EpgNameYesterday) ? Visibility.Visible : Visibility.Collapsed;
 
                                             if (valueEpg.Value.ContainsKey(ConstantStrings.EpgNameAfterYesterday))
                                             {
-                                                var dtep1 = utcNow.AddDays(-2).ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                                EpgTimeTableView.AfterYesterdayName = dtep1;
+                                                var afterYesterdayDate = utcNow.AddDays(-2).ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                                EpgTimeTableView.AfterYesterdayName = afterYesterdayDate;
                                                 EpgTimeTableView.AfterYesterdayVisibility = Visibility.Visible;
                                             }
                                             else
@@ -338,8 +337,8 @@ namespace belreren.Pages.VideoPlayer
 
                                             if (valueEpg.Value.ContainsKey(ConstantStrings.EpgNameOldYesterday))
                                             {
-                                                var dtep2 = utcNow.AddDays(-3).ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                                EpgTimeTableView.OldYesterdayName = dtep2;
+                                                var oldYesterdayDate = utcNow.AddDays(-3).ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                                EpgTimeTableView.OldYesterdayName = oldYesterdayDate;
                                                 EpgTimeTableView.OldYesterdayVisibility = Visibility.Visible;
                                             }
                                             else
@@ -350,18 +349,18 @@ namespace belreren.Pages.VideoPlayer
                                     }
                                     else
                                     {
-                                            var n4 = new Dictionary<string, List<MagEpgDataTableItem>>(4);
-                                            var epg1 = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, dtMinus0, _playCancelToken.Token);
-                                            if (epg1 != null && epg1.Count > 0)
+                                            var epgByDay = new Dictionary<string, List<MagEpgDataTableItem>>(4);
+                                            var todayEpg = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, todayDate, _playCancelToken.Token);
+                                            if (todayEpg != null && todayEpg.Count > 0)
                                             {
-                                                n4.Add(ConstantStrings.EpgNameAny, epg1);
+                                                epgByDay.Add(ConstantStrings.EpgNameAny, todayEpg);
                                             }
 
-                                            var dtep1 = utcNow.AddDays(-1).ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                            var epg2 = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, dtep1, _playCancelToken.Token);
-                                            if (epg2 != null && epg2.Count > 0)
+                                            var yesterdayDate = utcNow.AddDays(-1).ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                            var yesterdayEpg = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, yesterdayDate, _playCancelToken.Token);
+                                            if (yesterdayEpg != null && yesterdayEpg.Count > 0)
                                             {
-                                                n4.Add(ConstantStrings.EpgNameYesterday, epg2);
+                                                epgByDay.Add(ConstantStrings.EpgNameYesterday, yesterdayEpg);
                                                 EpgTimeTableView.YesterdayVisibility = Visibility.Visible;
                                             }
                                             else
@@ -369,12 +368,12 @@ namespace belreren.Pages.VideoPlayer
                                                 EpgTimeTableView.YesterdayVisibility = Visibility.Collapsed;
                                             }
 
-                                            var dtep2 = utcNow.AddDays(-2).ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                            var epg3 = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, dtep2, _playCancelToken.Token);
-                                            if (epg3 != null && epg3.Count > 0)
+                                            var afterYesterdayDate = utcNow.AddDays(-2).ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                            var afterYesterdayEpg = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, afterYesterdayDate, _playCancelToken.Token);
+                                            if (afterYesterdayEpg != null && afterYesterdayEpg.Count > 0)
                                             {
-                                                EpgTimeTableView.AfterYesterdayName = dtep2;
-                                                n4.Add(ConstantStrings.EpgNameAfterYesterday, epg3);
+                                                EpgTimeTableView.AfterYesterdayName = afterYesterdayDate;
+                                                epgByDay.Add(ConstantStrings.EpgNameAfterYesterday, afterYesterdayEpg);
                                                 EpgTimeTableView.AfterYesterdayVisibility = Visibility.Visible;
                                             }
                                             else
@@ -383,12 +382,12 @@ namespace belreren.Pages.VideoPlayer
                                                 EpgTimeTableView.AfterYesterdayVisibility = Visibility.Collapsed;
                                             }
 
-                                            var dtep3 = utcNow.AddDays(-3).ToString(ConstantStrings.Format_dd_mm_yyyy);
-                                            var epg4 = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, dtep3, _playCancelToken.Token);
-                                            if (epg4 != null && epg4.Count > 0)
+                                            var oldYesterdayDate = utcNow.AddDays(-3).ToString(ConstantStrings.Format_dd_mm_yyyy);
+                                            var oldYesterdayEpg = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, oldYesterdayDate, _playCancelToken.Token);
+                                            if (oldYesterdayEpg != null && oldYesterdayEpg.Count > 0)
                                             {
-                                                EpgTimeTableView.OldYesterdayName = dtep3;
-                                                n4.Add(ConstantStrings.EpgNameOldYesterday, epg4);
+                                                EpgTimeTableView.OldYesterdayName = oldYesterdayDate;
+                                                epgByDay.Add(ConstantStrings.EpgNameOldYesterday, oldYesterdayEpg);
                                                 EpgTimeTableView.OldYesterdayVisibility = Visibility.Visible;
                                             }
                                             else
@@ -402,21 +401,21 @@ namespace belreren.Pages.VideoPlayer
                                                 _epgDictionary.Remove(entry.Id);
                                             }
 
-                                            if (n4.Count > 0)
+                                            if (epgByDay.Count > 0)
                                             {
-                                                EpgTimeTableView.EpgData = new Dictionary<string, List<MagEpgDataTableItem>>(n4);
-                                                _epgDictionary.Add(entry.Id, new KeyValuePair<string, Dictionary<string, List<MagEpgDataTableItem>>>(dtMinus0, n4));
+                                                EpgTimeTableView.EpgData = new Dictionary<string, List<MagEpgDataTableItem>>(epgByDay);
+                                                _epgDictionary.Add(entry.Id, new KeyValuePair<string, Dictionary<string, List<MagEpgDataTableItem>>>(todayDate, epgByDay));
                                             }
                                     }
                                 }
                             }
                             else if (AccountType == PortalType.UserPass)
                             {
-                                var playLink = await XtreamClient.GetInstance().FetchEpgAsync(entry.Url, _playCancelToken.Token);
-                                if (playLink?.epg_listings != null && playLink.epg_listings.Count > 0)
+                                var xtreamEpg = await XtreamClient.GetInstance().FetchEpgAsync(entry.Url, _playCancelToken.Token);
+                                if (xtreamEpg?.epg_listings != null && xtreamEpg.epg_listings.Count > 0)
                                 {
                                     EpgListItems.Clear();
-                                    playLink.epg_listings.ForEachEnumerable(x =>
+                                    xtreamEpg.epg_listings.ForEachEnumerable(x =>
                                         {
                                             EpgListItems.Add(new MagEpgItem
                                             {
