@@ -73,9 +73,9 @@ namespace belreren.Pages.VideoPlayer
             {
                 // Any result other than Yes aborts the reload. Only No sets the PIN notification
                 // message; any other result returns without a message.
-                if (await PinDialog.Show(pinValue, this) is MsgBoxResult d1 && d1 != MsgBoxResult.Yes)
+                if (await PinDialog.Show(pinValue, this) is MsgBoxResult result && result != MsgBoxResult.Yes)
                 {
-                    if (d1 == MsgBoxResult.No)
+                    if (result == MsgBoxResult.No)
                     {
                         NotificationMessage = _playerPinString;
                     }
@@ -163,7 +163,7 @@ namespace belreren.Pages.VideoPlayer
         /// <summary>
         /// Refreshes all account sources behind a wait page whose cancel button is collapsed, so
         /// this refresh offers no cancel from the UI. A clone of the refresh storyboard animates
-        /// ReloadPathAcc, and a missing resource just skips the animation.
+        /// ReloadPathAcc.
         /// </summary>
         private async void RefreshContent_Click(object sender, RoutedEventArgs e)
         {
@@ -463,7 +463,7 @@ namespace belreren.Pages.VideoPlayer
                 InvokeOnUI(() =>
                 {
                     _vodCollectionEntry.Clear();
-                    _vodCollectionEntry.AddRange(MediaExtensions.CreateRepeat(dur =>
+                    _vodCollectionEntry.AddRange(MediaExtensions.CreateRepeat(index =>
                     {
                         return new M3UEntry
                         {
@@ -498,7 +498,7 @@ namespace belreren.Pages.VideoPlayer
                 Dictionary<string, string> audioTracks = MediaElement?.MediaPlayer?.AudioTracks;
                 if (audioTracks != null && audioTracks.Count > 0)
                 {
-                    string tmp = MediaElement.GetAudioId;
+                    string currentAudioId = MediaElement.GetAudioId;
 
                     // Old items are removed before the mpv tracks are added.
                     AudioTrackMenu.Items.Clear();
@@ -512,7 +512,7 @@ namespace belreren.Pages.VideoPlayer
                                 Header = audio.Key
                             };
 
-                            if (tmp == audio.Value)
+                            if (currentAudioId == audio.Value)
                             {
                                 submenuItem.IsChecked = true;
                             }

@@ -370,8 +370,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 if (LoadingOnTop.Children.Count > 0)
                 {
-                    UIElement element = LoadingOnTop.Children[LoadingOnTop.Children.Count - 1];
-                    context.Element = element as FrameworkElement;
+                    context.Element = LoadingOnTop.Children[LoadingOnTop.Children.Count - 1] as FrameworkElement;
                     if (context.Element != null)
                     {
                         Storyboard storyboard = _sbOpacityDown.Clone();

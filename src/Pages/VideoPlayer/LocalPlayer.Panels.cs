@@ -145,9 +145,9 @@ namespace belreren.Pages.VideoPlayer
                     }
                 };
                 sbOpTwoZero.Begin(RightPanel);
-                double playlistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2;
+                double rightMargin = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2;
 #pragma warning disable 618
-                var timeAnimationOut = new ThicknessAnimation(new Thickness(0, 0, playlistWidth, 0), _thicknessDuration);
+                var timeAnimationOut = new ThicknessAnimation(new Thickness(0, 0, rightMargin, 0), _thicknessDuration);
 #pragma warning restore 618
                 RightPanel.BeginAnimation(FrameworkElement.MarginProperty, timeAnimationOut);
                 NotificationMessage = _playerPlaylistOffString;
@@ -204,18 +204,18 @@ namespace belreren.Pages.VideoPlayer
                 if (sender is Grid grid)
                 {
                     var coordinates = e.GetPosition(MainWindow.Instance);
-                    double xChange = coordinates.X;
-                    double yChange = coordinates.Y;
+                    double newWidth = coordinates.X;
+                    double newHeight = coordinates.Y;
                     grid.CaptureMouse();
-                    xChange += 5;
-                    if (xChange > 5)
+                    newWidth += 5;
+                    if (newWidth > 5)
                     {
-                        MainWindow.Instance.Width = xChange;
+                        MainWindow.Instance.Width = newWidth;
                     }
-                    yChange += 5;
-                    if (yChange > 5)
+                    newHeight += 5;
+                    if (newHeight > 5)
                     {
-                        MainWindow.Instance.Height = yChange;
+                        MainWindow.Instance.Height = newHeight;
                     }
                 }
             }
