@@ -27,9 +27,9 @@ namespace belreren.Pages.VideoPlayer;
 /// </summary>
 public partial class LocalPlayer : Page, INotifyPropertyChanged
 {
-    private sealed partial class ChannelPlaybackContext
+    private sealed partial class LogoLoadContext
     {
-        internal async Task LoadVodLogoAsync(M3UEntry entry, CancellationToken token)
+        internal async Task LoadLogoAsync(M3UEntry entry, CancellationToken token)
         {
             entry.Logo = await
                 BitmapExtensions.DownloadRemoteImageAsync(entry.LogoUrl, Player._stbUserAgent, token);

@@ -565,11 +565,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         public PleaseWait WaitPage;
     }
 
-    private sealed partial class ChannelPlaybackContext
+    private sealed partial class LogoLoadContext
     {
-        internal void LoadVodChannels() => LoadLogos(Player._vodCollectionEntry);
+        internal void LoadVodLogos() => LoadLogos(Player._vodCollectionEntry);
 
-        internal void LoadLiveChannels() => LoadLogos(Player._liveCollectionEntry);
+        internal void LoadLiveLogos() => LoadLogos(Player._liveCollectionEntry);
 
         /// <summary>
         /// As LoadSeriesLogos, for another list: two logos at a time, then the logo source is
@@ -579,7 +579,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         {
             if (entries != null && entries.Count > 0)
             {
-                await entries.ParallelForEachAsync(LoadVodLogoAsync, 2, CancelToken).ConfigureAwait(false);
+                await entries.ParallelForEachAsync(LoadLogoAsync, 2, CancelToken).ConfigureAwait(false);
             }
 
             Player._logoCancelToken?.Dispose();

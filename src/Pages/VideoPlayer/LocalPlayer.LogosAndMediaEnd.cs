@@ -33,12 +33,12 @@ namespace belreren.Pages.VideoPlayer
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         /// <summary>
-        /// Wraps the page and token in a ChannelPlaybackContext and queues the loader for urlType
+        /// Wraps the page and token in a LogoLoadContext and queues the loader for urlType
         /// on the UI thread at Background priority, so logo work waits behind input and rendering.
         /// </summary>
         private async Task UpdateLogoAsync(CancellationToken token, UrlTypeEnum urlType)
         {
-            var context = new ChannelPlaybackContext { Player = this, CancelToken = token };
+            var context = new LogoLoadContext { Player = this, CancelToken = token };
             // Exceptions from the loaders, cancellation included, are absorbed here, so awaiting
             // this task never throws.
             try
@@ -46,13 +46,13 @@ namespace belreren.Pages.VideoPlayer
                 switch (urlType)
                 {
                     case UrlTypeEnum.Vod:
-                        await RunAsyncOnUI(new Action(context.LoadVodChannels), DispatcherPriority.Background);
+                        await RunAsyncOnUI(new Action(context.LoadVodLogos), DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Series:
                         await RunAsyncOnUI(new Action(context.LoadSeriesLogos), DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Live:
-                        await RunAsyncOnUI(new Action(context.LoadLiveChannels), DispatcherPriority.Background);
+                        await RunAsyncOnUI(new Action(context.LoadLiveLogos), DispatcherPriority.Background);
                         break;
                     default:
                         // For any other type no loader runs; the logo source is disposed and
@@ -411,7 +411,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed partial class ChannelPlaybackContext
+        private sealed partial class LogoLoadContext
         {
             public LocalPlayer Player;
             public CancellationToken CancelToken;
