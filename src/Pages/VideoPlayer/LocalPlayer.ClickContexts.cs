@@ -91,7 +91,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
     }
 
-    private sealed class KeyHandlerContext
+    private sealed class ErrorNotificationContext
     {
         public LocalPlayer Owner;
         public Exception Error;
