@@ -1,10 +1,9 @@
 /*
- * The page members and nested helper classes that the other pieces of LocalPlayer call and that
- * no piece declares: the open pipeline behind PlayAsync, the series load behind
- * LoadPlaylistAsync, the members PinDialog calls, the loaders of the live, VOD, series and
- * favourite lists, and the small contexts the menus, the drop handler and the storyboards use.
- * Each context follows its declared siblings: public fields set first, then one of its methods
- * is queued on the UI thread.
+ * Page members and nested helper classes of LocalPlayer: the open pipeline behind PlayAsync, the
+ * series load behind LoadPlaylistAsync, the members PinDialog calls, the keyboard navigation of
+ * the lists, the loaders of the live, VOD, series and favourite lists, and the small contexts the
+ * menus, the drop handler and the storyboards use. Each context has its public fields set first,
+ * then one of its methods is queued on the UI thread.
  */
 using System;
 using System.Collections;
