@@ -85,9 +85,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     /// <summary>
     /// The series load of LoadPlaylistAsync: a PlaylistLoadContext for the chosen row.
     /// </summary>
-    private Task RunLoadAsync(int engine, string seriesId, string title, string extraInfo, PleaseWait waitPage)
+    private Task RunLoadAsync(int mode, string seriesId, string title, string extraInfo, PleaseWait waitPage)
     {
-        return new PlaylistLoadContext { Owner = this, Index = engine, SeriesId = seriesId, Title = title, ExtraInfo = extraInfo, WaitPage = waitPage }.LoadPlaylistAsync();
+        return new PlaylistLoadContext { Owner = this, Index = mode, SeriesId = seriesId, Title = title, ExtraInfo = extraInfo, WaitPage = waitPage }.LoadPlaylistAsync();
     }
 
     #region PinDialog
@@ -507,11 +507,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private sealed class PlaylistHolder
     {
         public LocalPlayer Owner;
-        public string AccountName;
+        public string CategoryId;
         public int PageNumber;
         public PleaseWait WaitPage;
 
-        internal void HandleVodClick(object sender, RoutedEventArgs e)
+        internal void OnCancelClick(object sender, RoutedEventArgs e)
         {
             Owner._modeVod = 1;
             if (Owner._magCancelToken != null && !Owner._magCancelToken.IsCancellationRequested)
@@ -532,8 +532,8 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         internal async Task LoadVodAsync()
         {
             PlaylistData data = Owner.AccountType == PortalType.UserPass
-                ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(AccountName, Owner._magCancelToken.Token)
-                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(AccountName, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
+                ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(CategoryId, Owner._magCancelToken.Token)
+                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(CategoryId, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
 
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);
 

@@ -113,31 +113,31 @@ namespace belreren.Pages.VideoPlayer
             }
         }
         /// <summary>
-        /// kind is stored as the holder's PageNumber. The load runs only after the PIN check
+        /// pageNumber is stored as the holder's PageNumber. The load runs only after the PIN check
         /// passes; a refused PIN returns before any new cancellation source or wait page is
         /// created.
         /// </summary>
-        private async void SelectVodCategory(string source, int kind, string categoryName)
+        private async void SelectVodCategory(string categoryId, int pageNumber, string categoryName)
         {
-            var holder = new PlaylistHolder { Owner = this, AccountName = source, PageNumber = kind };
-            // Only a source that is still live is cancelled; the field is nulled either way so
-            // that a new one is made below.
+            var holder = new PlaylistHolder { Owner = this, CategoryId = categoryId, PageNumber = pageNumber };
+            // Only a source that is still live is cancelled and nulled; either way a new one
+            // is made below, once the PIN check passes.
             if (_logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
             {
                 _logoCancelToken.Cancel();
                 _logoCancelToken = null;
             }
-            // A null source becomes an empty string, and an empty AccountName is itself one of the
+            // A null category id becomes an empty string, and an empty one is itself one of the
             // conditions that ask for the PIN.
-            if (holder.AccountName.IsNullOrEmpty())
-                holder.AccountName = "";
+            if (holder.CategoryId.IsNullOrEmpty())
+                holder.CategoryId = "";
             if (FilterText.Any())
                 SearchBoxClear();
 
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            // The PIN is asked only when one is configured and either the source name is empty or
+            // The PIN is asked only when one is configured and either the category id is empty or
             // categoryName contains one of the listed strings, compared without regard to case.
-            if (pin.Any() && (holder.AccountName == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "18+", "adult", "xxx", "for adult" }) != -1))
+            if (pin.Any() && (holder.CategoryId == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "18+", "adult", "xxx", "for adult" }) != -1))
             {
                 var pinResult = await PinDialog.Show(pin, this);
                 // Yes continues. No shows _playerPinString, and any other result returns without a
@@ -163,8 +163,8 @@ namespace belreren.Pages.VideoPlayer
             _magCancelToken = new CancellationTokenSource();
             _logoCancelToken = new CancellationTokenSource();
             holder.WaitPage = new PleaseWait();
-            // Cancelling on the wait page calls holder.HandleVodClick.
-            holder.WaitPage.CancelClick += holder.HandleVodClick;
+            // Cancelling on the wait page calls holder.OnCancelClick.
+            holder.WaitPage.CancelClick += holder.OnCancelClick;
             AddPage(holder.WaitPage);
             // LoadVodAsync runs on the thread pool; the token passed to Task.Run only stops the
             // task from starting if it is already cancelled.
