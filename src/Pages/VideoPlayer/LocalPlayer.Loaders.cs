@@ -1,10 +1,9 @@
 /*
- * The page members and nested helper classes that the other pieces of LocalPlayer call and that
- * no piece declares: the open pipeline behind PlayAsync, the series load behind
- * LoadPlaylistAsync, the members PinDialog calls, the loaders of the live, VOD, series and
- * favourite lists, and the small contexts the menus, the drop handler and the storyboards use.
- * Each context follows its declared siblings: public fields set first, then one of its methods
- * is queued on the UI thread.
+ * Page members and nested helper classes of LocalPlayer: the open pipeline behind PlayAsync, the
+ * series load behind LoadPlaylistAsync, the members PinDialog calls, the keyboard navigation of
+ * the lists, the loaders of the live, VOD, series and favourite lists, and the small contexts the
+ * menus, the drop handler and the storyboards use. Each context has its public fields set first,
+ * then one of its methods is queued on the UI thread.
  */
 using System;
 using System.Collections;
@@ -86,9 +85,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     /// <summary>
     /// The series load of LoadPlaylistAsync: a PlaylistLoadContext for the chosen row.
     /// </summary>
-    private Task RunLoadAsync(int engine, string seriesId, string title, string extraInfo, PleaseWait waitPage)
+    private Task RunLoadAsync(int mode, string seriesId, string title, string extraInfo, PleaseWait waitPage)
     {
-        return new PlaylistLoadContext { Owner = this, Index = engine, SeriesId = seriesId, Title = title, ExtraInfo = extraInfo, WaitPage = waitPage }.LoadPlaylistAsync();
+        return new PlaylistLoadContext { Owner = this, Index = mode, SeriesId = seriesId, Title = title, ExtraInfo = extraInfo, WaitPage = waitPage }.LoadPlaylistAsync();
     }
 
     #region PinDialog
@@ -508,11 +507,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private sealed class PlaylistHolder
     {
         public LocalPlayer Owner;
-        public string AccountName;
+        public string CategoryId;
         public int PageNumber;
         public PleaseWait WaitPage;
 
-        internal void HandleVodClick(object sender, RoutedEventArgs e)
+        internal void OnCancelClick(object sender, RoutedEventArgs e)
         {
             Owner._modeVod = 1;
             if (Owner._magCancelToken != null && !Owner._magCancelToken.IsCancellationRequested)
@@ -533,8 +532,8 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         internal async Task LoadVodAsync()
         {
             PlaylistData data = Owner.AccountType == PortalType.UserPass
-                ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(AccountName, Owner._magCancelToken.Token)
-                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(AccountName, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
+                ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(CategoryId, Owner._magCancelToken.Token)
+                : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(CategoryId, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
 
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);
 
@@ -565,11 +564,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         public PleaseWait WaitPage;
     }
 
-    private sealed partial class ChannelPlaybackContext
+    private sealed partial class LogoLoadContext
     {
-        internal void LoadVodChannels() => LoadLogos(Player._vodCollectionEntry);
+        internal void LoadVodLogos() => LoadLogos(Player._vodCollectionEntry);
 
-        internal void LoadLiveChannels() => LoadLogos(Player._liveCollectionEntry);
+        internal void LoadLiveLogos() => LoadLogos(Player._liveCollectionEntry);
 
         /// <summary>
         /// As LoadSeriesLogos, for another list: two logos at a time, then the logo source is
@@ -579,7 +578,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         {
             if (entries != null && entries.Count > 0)
             {
-                await entries.ParallelForEachAsync(LoadVodLogoAsync, 2, CancelToken).ConfigureAwait(false);
+                await entries.ParallelForEachAsync(LoadLogoAsync, 2, CancelToken).ConfigureAwait(false);
             }
 
             Player._logoCancelToken?.Dispose();

@@ -33,12 +33,12 @@ namespace belreren.Pages.VideoPlayer
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         /// <summary>
-        /// Wraps the page and token in a ChannelPlaybackContext and queues the loader for urlType
+        /// Wraps the page and token in a LogoLoadContext and queues the loader for urlType
         /// on the UI thread at Background priority, so logo work waits behind input and rendering.
         /// </summary>
         private async Task UpdateLogoAsync(CancellationToken token, UrlTypeEnum urlType)
         {
-            var context = new ChannelPlaybackContext { Player = this, CancelToken = token };
+            var context = new LogoLoadContext { Player = this, CancelToken = token };
             // Exceptions from the loaders, cancellation included, are absorbed here, so awaiting
             // this task never throws.
             try
@@ -46,13 +46,13 @@ namespace belreren.Pages.VideoPlayer
                 switch (urlType)
                 {
                     case UrlTypeEnum.Vod:
-                        await RunAsyncOnUI(new Action(context.LoadVodChannels), DispatcherPriority.Background);
+                        await RunAsyncOnUI(new Action(context.LoadVodLogos), DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Series:
                         await RunAsyncOnUI(new Action(context.LoadSeriesLogos), DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Live:
-                        await RunAsyncOnUI(new Action(context.LoadLiveChannels), DispatcherPriority.Background);
+                        await RunAsyncOnUI(new Action(context.LoadLiveLogos), DispatcherPriority.Background);
                         break;
                     default:
                         // For any other type no loader runs; the logo source is disposed and
@@ -113,31 +113,31 @@ namespace belreren.Pages.VideoPlayer
             }
         }
         /// <summary>
-        /// kind is stored as the holder's PageNumber. The load runs only after the PIN check
+        /// pageNumber is stored as the holder's PageNumber. The load runs only after the PIN check
         /// passes; a refused PIN returns before any new cancellation source or wait page is
         /// created.
         /// </summary>
-        private async void SelectVodCategory(string source, int kind, string categoryName)
+        private async void SelectVodCategory(string categoryId, int pageNumber, string categoryName)
         {
-            var holder = new PlaylistHolder { Owner = this, AccountName = source, PageNumber = kind };
-            // Only a source that is still live is cancelled; the field is nulled either way so
-            // that a new one is made below.
+            var holder = new PlaylistHolder { Owner = this, CategoryId = categoryId, PageNumber = pageNumber };
+            // Only a source that is still live is cancelled and nulled; either way a new one
+            // is made below, once the PIN check passes.
             if (_logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
             {
                 _logoCancelToken.Cancel();
                 _logoCancelToken = null;
             }
-            // A null source becomes an empty string, and an empty AccountName is itself one of the
+            // A null category id becomes an empty string, and an empty one is itself one of the
             // conditions that ask for the PIN.
-            if (holder.AccountName.IsNullOrEmpty())
-                holder.AccountName = "";
+            if (holder.CategoryId.IsNullOrEmpty())
+                holder.CategoryId = "";
             if (FilterText.Any())
                 SearchBoxClear();
 
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            // The PIN is asked only when one is configured and either the source name is empty or
+            // The PIN is asked only when one is configured and either the category id is empty or
             // categoryName contains one of the listed strings, compared without regard to case.
-            if (pin.Any() && (holder.AccountName == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "18+", "adult", "xxx", "for adult" }) != -1))
+            if (pin.Any() && (holder.CategoryId == "" || categoryName.IndexOfAnyArrayInsensitive(new[] { "18+", "adult", "xxx", "for adult" }) != -1))
             {
                 var pinResult = await PinDialog.Show(pin, this);
                 // Yes continues. No shows _playerPinString, and any other result returns without a
@@ -163,8 +163,8 @@ namespace belreren.Pages.VideoPlayer
             _magCancelToken = new CancellationTokenSource();
             _logoCancelToken = new CancellationTokenSource();
             holder.WaitPage = new PleaseWait();
-            // Cancelling on the wait page calls holder.HandleVodClick.
-            holder.WaitPage.CancelClick += holder.HandleVodClick;
+            // Cancelling on the wait page calls holder.OnCancelClick.
+            holder.WaitPage.CancelClick += holder.OnCancelClick;
             AddPage(holder.WaitPage);
             // LoadVodAsync runs on the thread pool; the token passed to Task.Run only stops the
             // task from starting if it is already cancelled.
@@ -411,7 +411,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed partial class ChannelPlaybackContext
+        private sealed partial class LogoLoadContext
         {
             public LocalPlayer Player;
             public CancellationToken CancelToken;
