@@ -23,7 +23,7 @@ public class ScheduleEntry
     /// SchedulerService sets this only on start entries and StopAt only on stop entries, both as
     /// invariant-culture text of the time.
     /// </summary>
-    public string? ReAt { get; set; }
+    public string? StartAt { get; set; }
 
     public string? StopAt { get; set; }
 
@@ -36,7 +36,7 @@ public class ScheduleEntry
         switch (Action)
         {
             case ScheduledAction.StartRecording:
-                return "Start Recording => " + ReAt;
+                return "Start Recording => " + StartAt;
             case ScheduledAction.StopRecording:
                 return "Stop Recording => " + StopAt;
             default:

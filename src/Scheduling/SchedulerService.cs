@@ -39,7 +39,7 @@ public static class SchedulerService
             OperaionId = opId,
             Action = ScheduledAction.StartRecording,
             ActionTime = startRecording,
-            ReAt = startRecording.ToString(CultureInfo.InvariantCulture)
+            StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
         });
         if (endRecording != null)
         {
@@ -72,10 +72,10 @@ public static class SchedulerService
     {
         if (Schedules.Count <= 0)
             return null;
-        var l = new List<ScheduleEntry>(Schedules.Count);
-        l.AddRange(Schedules);
-        l.Sort((x, y) => x.ActionTime.CompareTo(y.ActionTime));
-        return l;
+        var sorted = new List<ScheduleEntry>(Schedules.Count);
+        sorted.AddRange(Schedules);
+        sorted.Sort((x, y) => x.ActionTime.CompareTo(y.ActionTime));
+        return sorted;
     }
 
     /// <summary>
