@@ -50,38 +50,38 @@ public static class FileExtensions
         {
             using (FileStream fileStream = path.OpenRead())
             {
-                long num = fileStream.Length;
-                if (num < 3L)
+                long capacity = fileStream.Length;
+                if (capacity < 3L)
                 {
                     return null;
                 }
-                byte[] array = new byte[(int)num];
-                int num3 = 0;
+                byte[] buffer = new byte[(int)capacity];
+                int total = 0;
                 using (BinaryReader binaryReader = new BinaryReader(fileStream))
                 {
-                    int num2;
+                    int read;
                     do
                     {
-                        num2 = binaryReader.Read(array, num3, (int)num - num3);
-                        num3 += num2;
-                        if (num3 != num)
+                        read = binaryReader.Read(buffer, total, (int)capacity - total);
+                        total += read;
+                        if (total != capacity)
                         {
                             continue;
                         }
-                        num += 8192L;
-                        byte[] array2 = new byte[(int)num];
-                        Buffer.BlockCopy(array, 0, array2, 0, num3);
-                        array = array2;
+                        capacity += 8192L;
+                        byte[] grown = new byte[(int)capacity];
+                        Buffer.BlockCopy(buffer, 0, grown, 0, total);
+                        buffer = grown;
                     }
-                    while (num2 != 0);
+                    while (read != 0);
                 }
-                if (array.Length != num3)
+                if (buffer.Length != total)
                 {
-                    byte[] trimmed = new byte[num3];
-                    Buffer.BlockCopy(array, 0, trimmed, 0, num3);
-                    array = trimmed;
+                    byte[] trimmed = new byte[total];
+                    Buffer.BlockCopy(buffer, 0, trimmed, 0, total);
+                    buffer = trimmed;
                 }
-                return array;
+                return buffer;
             }
         }
         catch
