@@ -27,20 +27,20 @@ public sealed class UpdateChecker
                 {
                     text = DownloadString(StringResources.GetString(772608435));
                 }
-                Dictionary<string, object> val = JsonSerializer.DeserializeObject<Dictionary<string, object>>(text);
-                if (val != null && val.ContainsKey(StringResources.GetString(772608256)))
+                Dictionary<string, object> info = JsonSerializer.DeserializeObject<Dictionary<string, object>>(text);
+                if (info != null && info.ContainsKey(StringResources.GetString(772608256)))
                 {
-                    if (val.ContainsKey(StringResources.GetString(772608277)))
+                    if (info.ContainsKey(StringResources.GetString(772608277)))
                     {
-                        RemoteUrl = (string)val[StringResources.GetString(772608277)];
+                        RemoteUrl = (string)info[StringResources.GetString(772608277)];
                     }
-                    if (DateTime.TryParse((string)val[StringResources.GetString(772608256)], out var result) && GetCurrentVersionDate() < result)
+                    if (DateTime.TryParse((string)info[StringResources.GetString(772608256)], out var releaseDate) && GetCurrentVersionDate() < releaseDate)
                     {
                         await DispatcherHelper.InvokeSynchronouslyOnUI(async delegate
                         {
-                            string text2 = (string)val[StringResources.GetString(772608312)];
-                            MainWindow.Log.Write(StringResources.GetString(772608329) + text2);
-                            if (await MessageBox.Show((LocalPlayer)null, StringResources.GetString(772608336) + text2 + StringResources.GetString(772608378), StringResources.GetString(772608168), MsgBoxButtons.YesNoCancel) == MsgBoxResult.Yes)
+                            string updateText = (string)info[StringResources.GetString(772608312)];
+                            MainWindow.Log.Write(StringResources.GetString(772608329) + updateText);
+                            if (await MessageBox.Show((LocalPlayer)null, StringResources.GetString(772608336) + updateText + StringResources.GetString(772608378), StringResources.GetString(772608168), MsgBoxButtons.YesNoCancel) == MsgBoxResult.Yes)
                             {
                                 MainWindow.ConfigMng.SaveConfig();
                                 Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringResources.GetString(772608167)))
@@ -63,12 +63,12 @@ public sealed class UpdateChecker
     {
         try
         {
-            using (HttpWebClient val = new HttpWebClient())
+            using (HttpWebClient client = new HttpWebClient())
             {
-                string @string = val.GetString(url);
-                if (!@string.IsNullOrEmpty())
+                string text = client.GetString(url);
+                if (!text.IsNullOrEmpty())
                 {
-                    return @string;
+                    return text;
                 }
             }
         }
