@@ -188,7 +188,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
         }
         return new PlaylistData(null, context.Entries, null, null, null, PortalType.UserPass, null);
     }
-    public async Task<PlaylistData> LoadFilteredPlaylistAsync(string filter, CancellationToken ct)
+    public async Task<PlaylistData> LoadFilteredPlaylistAsync(string categoryId, CancellationToken ct)
     {
         CategoryLoadContext context = new CategoryLoadContext();
         if (this.BaseUrl.IsNullOrEmpty())
@@ -199,9 +199,9 @@ public sealed partial class XtreamClient : PlaylistProvider {
         try
         {
             List<XtreamChannels> channels;
-            if (filter.Any())
+            if (categoryId.Any())
             {
-                channels = await this.FetchChannelsByCategoryAsync(filter, ct);
+                channels = await this.FetchChannelsByCategoryAsync(categoryId, ct);
             }
             else
             {
@@ -439,8 +439,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
                     }
                     else
                     {
-                        string requestUrl = !noParameters ? string.Concat(this.Url, this.Parameters) : this.Url;
-                        response = client.GetString(requestUrl);
+                        response = client.GetString(!noParameters ? string.Concat(this.Url, this.Parameters) : this.Url);
                     }
                     if (response.Any())
                     {
