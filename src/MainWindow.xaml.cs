@@ -11,7 +11,7 @@ public partial class MainWindow : Window
     public static MainWindow Instance;
 
     /// <summary>Frame for the dialog pages shown over <c>_Overlay</c>.</summary>
-    public static Frame _content;
+    public static Frame DialogContent;
 
     public static readonly Logger Log = new Logger();
 
@@ -79,7 +79,7 @@ public partial class MainWindow : Window
     {
         Instance = this;
         InitializeComponent();
-        _content = DialogFrame;
+        DialogContent = DialogFrame;
         _Overlay.IsVisibleChanged += (s, e) => RootContent.Effect = _Overlay.IsVisible ? new BlurEffect { Radius = 8 } : null;
         AccountList.ItemsSource = ConfigMng.Instance.Accounts;
         // the player's settings (volume, repeat, clock, audio device) are kept when the window closes

@@ -33,7 +33,7 @@ public partial class MessageBox : Page
         DispatcherHelper.CheckInvokeOnUI(() =>
         {
             MainWindow.Instance._Overlay.Visibility = Visibility.Visible;
-            MainWindow._content.Navigate(new MessageBox(message, title));
+            MainWindow.DialogContent.Navigate(new MessageBox(message, title));
         });
 
         _isRunning = true;
@@ -48,9 +48,9 @@ public partial class MessageBox : Page
         DispatcherHelper.CheckInvokeOnUI(() =>
         {
             MainWindow.Instance._Overlay.Visibility = Visibility.Hidden;
-            if (MainWindow._content.CanGoBack)
+            if (MainWindow.DialogContent.CanGoBack)
             {
-                MainWindow._content.GoBack();
+                MainWindow.DialogContent.GoBack();
             }
         });
 

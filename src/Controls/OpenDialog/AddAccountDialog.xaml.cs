@@ -130,7 +130,7 @@ namespace belreren.Controls.OpenDialog
             DispatcherHelper.CheckInvokeOnUI(() => 
             {
                 MainWindow.Instance._Overlay.Visibility = Visibility.Visible;
-                MainWindow._content.Navigate(new AddAccountDialog(account, isEdit));
+                MainWindow.DialogContent.Navigate(new AddAccountDialog(account, isEdit));
                 id = _shown;
             });
 
@@ -153,7 +153,7 @@ namespace belreren.Controls.OpenDialog
                 try
                 {
                     MainWindow.Instance._Overlay.Visibility = Visibility.Hidden;
-                    MainWindow._content.GoBack();
+                    MainWindow.DialogContent.GoBack();
                 }
                 catch
                 {
@@ -360,8 +360,7 @@ namespace belreren.Controls.OpenDialog
                     "WebP files (*.webp)|*.webp"
                 };
 
-            var result = dlg.ShowDialog(MainWindow.Instance);
-            if (result.Value)
+            if (dlg.ShowDialog(MainWindow.Instance).Value)
             {
                 PosterPath = dlg.FileName;
                 Task.Run(async () =>

@@ -26,7 +26,7 @@ namespace belreren.Controls.OpenDialog
         private static volatile int _shown;
         private readonly int _id = ++_shown;
 
-        public async static Task<MsgBoxResult> Show(string password, LocalPlayer lp)
+        public async static Task<MsgBoxResult> Show(string password, LocalPlayer localPlayer)
         {
             if (_isRunning)
             {
@@ -42,7 +42,7 @@ namespace belreren.Controls.OpenDialog
             var id = 0;
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
-                _localPlayer = lp;
+                _localPlayer = localPlayer;
 
                 _localPlayer.AddPage(new PinDialog(password));
                 id = _shown;
@@ -74,8 +74,8 @@ namespace belreren.Controls.OpenDialog
 
         private void Unlock_OnClick(object sender, RoutedEventArgs e)
         {
-            var txt = PinBox.Password;
-            if (txt.Any() && txt == _pinPassword)
+            var pin = PinBox.Password;
+            if (pin.Any() && pin == _pinPassword)
             {
                 _result = MsgBoxResult.Yes;
             }
