@@ -108,10 +108,10 @@ namespace belreren.Pages.VideoPlayer
 
             // Remaining-time text appears only for a schedule that has an end and a next entry.
             // Otherwise the text is cleared and hidden, and the countdown timer is stopped.
-            var seEntry = SchedulerService.GetNextEntry();
-            if (RecSchedule.IsEnd && seEntry != null)
+            var nextEntry = SchedulerService.GetNextEntry();
+            if (RecSchedule.IsEnd && nextEntry != null)
             {
-                RecRemaining.Text = seEntry.ToString();
+                RecRemaining.Text = nextEntry.ToString();
             }
             else
             {
@@ -166,8 +166,7 @@ namespace belreren.Pages.VideoPlayer
         /// </summary>
         private static async Task LoadDefaultLogoAsync(M3UEntry entry, CancellationToken cancelToken)
         {
-            var currentEntry = entry;
-            currentEntry.Logo = await Extensions.BitmapExtensions.DefaultFileFolderImageAsync(cancelToken);
+            entry.Logo = await Extensions.BitmapExtensions.DefaultFileFolderImageAsync(cancelToken);
         }
 
         #endregion
@@ -438,8 +437,8 @@ namespace belreren.Pages.VideoPlayer
                         storyboardOpacityDown.Begin(BorderShowList);
 
                         const double right = -40;
-                        var autoH = new ThicknessAnimation(new Thickness(0, 0, right, 0), _thicknessDuration);
-                        BorderShowList.BeginAnimation(MarginProperty, autoH);
+                        var marginAnimation = new ThicknessAnimation(new Thickness(0, 0, right, 0), _thicknessDuration);
+                        BorderShowList.BeginAnimation(MarginProperty, marginAnimation);
                         _mouseMoveTimer.Stop();
                     }
                     else
@@ -465,9 +464,9 @@ namespace belreren.Pages.VideoPlayer
 
                             BorderShowList.Visibility = Visibility.Visible;
                             storyboardOpacityUpRightArrow.Begin(BorderShowList);
-                            var autoH = new ThicknessAnimation(thickness, _thicknessDuration);
+                            var marginAnimation = new ThicknessAnimation(thickness, _thicknessDuration);
                             //Begins the animation
-                            BorderShowList.BeginAnimation(MarginProperty, autoH);
+                            BorderShowList.BeginAnimation(MarginProperty, marginAnimation);
                         }
                     }
                 }

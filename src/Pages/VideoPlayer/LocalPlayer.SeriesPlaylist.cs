@@ -15,7 +15,7 @@ namespace belreren.Pages.VideoPlayer
 
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
-        public async void LoadPlaylistAsync(int engine, string seriesTitle, string vodTitle, string mediaUrl)
+        public async void LoadPlaylistAsync(int mode, string seriesId, string title, string extraInfo)
         {
             if (_logoCancelToken != null)
             {
@@ -30,15 +30,15 @@ namespace belreren.Pages.VideoPlayer
 
             if (FilterText.Any()) SearchBoxClear();
 
-            // Without a series title no overlay is shown and nothing loads; only series mode is
+            // Without a series id no overlay is shown and nothing loads; only series mode is
             // reset.
-            if (seriesTitle.IsNullOrEmpty())
+            if (seriesId.IsNullOrEmpty())
             {
                 _modeSeries = 1;
                 return;
             }
 
-            if (!vodTitle.IsNullOrEmpty()) NotificationMessage = _playerCategoryString + Properties.Resources.GrdSeriesHeaderBreadcrumb_Tbl_Last_to_ + vodTitle;
+            if (!title.IsNullOrEmpty()) NotificationMessage = _playerCategoryString + Properties.Resources.GrdSeriesHeaderBreadcrumb_Tbl_Last_to_ + title;
 
             _magCancelToken = new CancellationTokenSource();
             _logoCancelToken = new CancellationTokenSource();
@@ -62,7 +62,7 @@ namespace belreren.Pages.VideoPlayer
 
             // The token only prevents the task from starting if it is already cancelled; after
             // that, a running load stops only if RunLoadAsync checks the tokens.
-            await Task.Run(() => RunLoadAsync(engine, seriesTitle, vodTitle, mediaUrl, pleaseWaitContent), _magCancelToken.Token);
+            await Task.Run(() => RunLoadAsync(mode, seriesId, title, extraInfo, pleaseWaitContent), _magCancelToken.Token);
         }
 
         private async void LoadTracksAsync()
