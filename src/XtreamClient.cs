@@ -385,7 +385,7 @@ public sealed partial class XtreamClient : PlaylistProvider {
             Parameters = parameters,
             Url = url
         };
-        return await Task.Run<T>(new Func<T>(request.Execute), ct).ConfigureAwait(false);
+        return await Task.Run<T>(request.Execute, ct).ConfigureAwait(false);
     }
     private sealed partial class ChannelLoadContext
     {

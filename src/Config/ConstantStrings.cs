@@ -17,12 +17,12 @@ public static class ConstantStrings
     /// <summary>
     /// The "series" value of a portal link request that is not an episode.
     /// </summary>
-    public const string _default = "";
+    public const string NoSeries = "";
 
     /// <summary>
     /// Keys of the guide days: today, yesterday, two and three days ago.
     /// </summary>
-    public const string EpgNameAny = "Today";
+    public const string EpgNameToday = "Today";
     public const string EpgNameYesterday = "Yesterday";
     public const string EpgNameAfterYesterday = "AfterYesterday";
     public const string EpgNameOldYesterday = "OldYesterday";

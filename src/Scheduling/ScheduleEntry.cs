@@ -13,7 +13,7 @@ public class ScheduleEntry
 {
     #region Public Properties
 
-    public Guid OperaionId { get; set; }
+    public Guid OperationId { get; set; }
 
     public ScheduledAction Action { get; set; }
 

@@ -36,7 +36,7 @@ public static class SchedulerService
         // RemoveOperation(opId) later returns 2.
         Schedules.Add(new ScheduleEntry
         {
-            OperaionId = opId,
+            OperationId = opId,
             Action = ScheduledAction.StartRecording,
             ActionTime = startRecording,
             StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
@@ -45,7 +45,7 @@ public static class SchedulerService
         {
             Schedules.Add(new ScheduleEntry
             {
-                OperaionId = opId,
+                OperationId = opId,
                 Action = ScheduledAction.StopRecording,
                 ActionTime = endRecording.Value,
                 StopAt = endRecording.Value.ToString(CultureInfo.InvariantCulture)
@@ -55,7 +55,7 @@ public static class SchedulerService
 
     public static int RemoveOperation(Guid operationId)
     {
-        return Schedules.RemoveAll(s => s.OperaionId == operationId);
+        return Schedules.RemoveAll(s => s.OperationId == operationId);
     }
 
     public static int RemoveAction(ScheduledAction scheduledAction)

@@ -66,7 +66,7 @@ public class MagClientTests : IClassFixture<PortalFixture>
         await LoginAsync();
         string[] names = { "Night News", "Morning News", "Midday Report", "Evening News" };
 
-        PlayEntry entry = await MagClient.Instance.BuildStreamAsync(UrlTypeEnum.Live, "ffmpeg http://localhost/ch/101_", ConstantStrings._default, "101", CancellationToken.None);
+        PlayEntry entry = await MagClient.Instance.BuildStreamAsync(UrlTypeEnum.Live, "ffmpeg http://localhost/ch/101_", ConstantStrings.NoSeries, "101", CancellationToken.None);
 
         Assert.Equal(_portal.Address + "/live/101.ts", entry.Link);
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -78,7 +78,7 @@ public class MagClientTests : IClassFixture<PortalFixture>
     {
         await LoginAsync();
 
-        Assert.Null(await MagClient.Instance.BuildStreamAsync(UrlTypeEnum.Vod, "/media/none.mpg", ConstantStrings._default, "1", CancellationToken.None));
+        Assert.Null(await MagClient.Instance.BuildStreamAsync(UrlTypeEnum.Vod, "/media/none.mpg", ConstantStrings.NoSeries, "1", CancellationToken.None));
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public class SchedulerServiceTests
         SchedulerService.ScheduleRecording(now.AddHours(3), null);
         var first = SchedulerService.GetAllSchedules()[0];
 
-        Assert.Equal(2, SchedulerService.RemoveOperation(first.OperaionId));
+        Assert.Equal(2, SchedulerService.RemoveOperation(first.OperationId));
         var left = Assert.Single(SchedulerService.GetAllSchedules());
         Assert.Equal(ScheduledAction.StartRecording, left.Action);
         Assert.Equal(now.AddHours(3), left.ActionTime);

@@ -63,7 +63,7 @@ namespace belreren.Controls.Epg
             set => SetValue(EpgDataProperty, value);
         }
 
-        /// <summary>The key of the day shown (ConstantStrings.EpgNameAny, which is "Today", and the other day keys), or empty for none.</summary>
+        /// <summary>The key of the day shown (ConstantStrings.EpgNameToday, which is "Today", and the other day keys), or empty for none.</summary>
         public string SelectedEpgData
         {
             get => (string)GetValue(SelectedEpgDataProperty);

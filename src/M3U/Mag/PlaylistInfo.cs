@@ -33,7 +33,7 @@ public static class PlaylistInfo
             Id = channel.id,
             BaseUrl = channel.BaseUrl,
             InpointToSec = channel.InpointToSec,
-            OupointToSec = channel.OupointToSec,
+            OutpointToSec = channel.OutpointToSec,
             UseHttpTmpLink = channel.use_http_tmp_link,
             UrlType = UrlTypeEnum.Vod
         };

@@ -104,7 +104,7 @@ public class M3UEntry : NotifyPropertyBase
 
     public int InpointToSec { get; set; }
 
-    public int OupointToSec { get; set; }
+    public int OutpointToSec { get; set; }
 
     public string Cmd { get; set; }
 

@@ -322,7 +322,7 @@ namespace belreren.Pages.VideoPlayer
                 // gives none closes the wait page and shows the load-failed page.
                 if (playlistData?.Entry != null)
                 {
-                    await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = new PlaylistHolder { Owner = this, WaitPage = pl }, Data = playlistData }.RefreshAsync, DispatcherPriority.Send);
+                    await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new VodListRefreshContext { Holder = new VodCategoryLoadContext { Owner = this, WaitPage = pl }, Data = playlistData }.RefreshAsync, DispatcherPriority.Send);
                 }
                 else
                 {
@@ -415,7 +415,7 @@ namespace belreren.Pages.VideoPlayer
                                         BaseUrl = mag.BaseUrl,
                                         DirId = int.Parse(mag.id),
                                         InpointToSec = mag.InpointToSec,
-                                        OupointToSec = mag.OupointToSec,
+                                        OutpointToSec = mag.OutpointToSec,
                                         Cmd = mag.Cmd,
                                         Series = null,
                                         StreamType = null,
@@ -494,11 +494,11 @@ namespace belreren.Pages.VideoPlayer
             if (MediaElement.PlayerState != PlayerEngine.PlayerState.Closed)
             {
                 // Keys are the shown names and values are track ids, as the comparison with
-                // GetAudioId below relies on.
+                // AudioId below relies on.
                 Dictionary<string, string> audioTracks = MediaElement?.MediaPlayer?.AudioTracks;
                 if (audioTracks != null && audioTracks.Count > 0)
                 {
-                    string currentAudioId = MediaElement.GetAudioId;
+                    string currentAudioId = MediaElement.AudioId;
 
                     // Old items are removed before the mpv tracks are added.
                     AudioTrackMenu.Items.Clear();

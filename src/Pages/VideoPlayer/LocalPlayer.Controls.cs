@@ -576,8 +576,8 @@ namespace belreren.Pages.VideoPlayer
             _logoCancelToken?.Dispose();
             _logoCancelToken = null;
 
-            _clockTtimer?.Stop();
-            _contentUpdate?.Stop();
+            _clockTimer?.Stop();
+            _sliderSeekTimer?.Stop();
             _positionUpdate?.Stop();
             _mouseMoveTimer?.Stop();
             _streamInfoTimer?.Stop();
@@ -847,12 +847,12 @@ namespace belreren.Pages.VideoPlayer
                                     if (ReferenceEquals(SeriesDataGrid.ContextMenu, SeriesListMenu))
                                     {
                                         _seriesSelection = 1;
-                                        ChangeSeriesList(SerieListPath);
+                                        ChangeSeriesList(SeriesListPath);
                                     }
                                     else
                                     {
                                         _seriesSelection = 0;
-                                        ChangeSeriesList(SerieCatPath);
+                                        ChangeSeriesList(SeriesCategoryPath);
                                     }
 
                                     break;
@@ -929,7 +929,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     // Display Serie List
                                     _seriesSelection = 1;
-                                    ChangeSeriesList(SerieListPath);
+                                    ChangeSeriesList(SeriesListPath);
                                     break;
                                 case 1 when BackButton.Visibility == Visibility.Collapsed:
                                     await Task.Delay(500);

@@ -401,9 +401,9 @@ namespace belreren.Pages.VideoPlayer
         {
             public LocalPlayer Owner;
             public IList Items;
-            public double Ratio;
-            public ImageSource Icon;
-            public Visibility ItemVisibility;
+            public double LogoSize;
+            public ImageSource Logo;
+            public Visibility LogoVisibility;
 
             internal async Task LoadAllAsync()
             {

@@ -137,9 +137,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     private readonly ContextMenu SeriesListMenu = new ContextMenu();
 
-    private const bool SerieListPath = true;
+    private const bool SeriesListPath = true;
 
-    private const bool SerieCatPath = false;
+    private const bool SeriesCategoryPath = false;
 
     /// <summary>
     /// This page has no series-information panel: these stand for it, stay collapsed and are never
@@ -225,7 +225,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         public PlayerEngine.PlayerState PlayerState = PlayerEngine.PlayerState.Closed;
         public MediaElementPlayer MediaPlayer;
-        public string GetAudioId;
+        public string AudioId;
         public string URL;
     }
 
@@ -308,7 +308,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         internal void ApplyChannel()
         {
             var entry = PlaylistInfo.MagConvertToM3U8(Channel, Index, ChannelState.Overlay.Owner._favoriteCollectionEntry);
-            entry.LogoSize = ChannelState.Position;
+            entry.LogoSize = ChannelState.LogoSize;
             entry.LogoVisible = ChannelState.Visibility;
         }
     }
@@ -340,7 +340,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         internal async Task LoadMagCategoryAsync(MagCategory category, int index)
         {
-            await DispatcherHelper.RunAsyncOnUI(new ActivationContext { Context = this, Index = index, Category = category }.AddVodEntry, DispatcherPriority.Send);
+            await DispatcherHelper.RunAsyncOnUI(new ActivationContext { Loader = this, Index = index, Category = category }.AddVodEntry, DispatcherPriority.Send);
         }
     }
 
@@ -352,7 +352,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         internal void Apply()
         {
-            Owner.Owner._vodCollectionEntry.Add(CategoryRow(Index, Category, Owner.Ratio, Owner.Icon, Owner.ItemVisibility, UrlTypeEnum.Vod));
+            Owner.Owner._vodCollectionEntry.Add(CategoryRow(Index, Category, Owner.LogoSize, Owner.Logo, Owner.LogoVisibility, UrlTypeEnum.Vod));
         }
     }
 
@@ -470,21 +470,21 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     /// </summary>
     private sealed class DropHandlingContext
     {
-        public DroppedFileContext SeriesState;
+        public DroppedFileContext DroppedFile;
         public PleaseWait WaitPage;
 
         internal void OnCancelClick(object sender, RoutedEventArgs e)
         {
-            if (SeriesState.Player._magCancelToken != null && !SeriesState.Player._magCancelToken.IsCancellationRequested)
+            if (DroppedFile.Player._magCancelToken != null && !DroppedFile.Player._magCancelToken.IsCancellationRequested)
             {
-                SeriesState.Player._magCancelToken.Cancel();
+                DroppedFile.Player._magCancelToken.Cancel();
             }
             DispatcherHelper.CheckBeginInvokeOnUI(HideWaitPage);
         }
 
         internal async Task LoadPlaylistAsync()
         {
-            var entries = await M3UFile.Instance.LoadFromFileAsync(SeriesState.Label, SeriesState.Player._magCancelToken.Token);
+            var entries = await M3UFile.Instance.LoadFromFileAsync(DroppedFile.FilePath, DroppedFile.Player._magCancelToken.Token);
             if (entries != null && entries.Count > 0)
             {
                 DispatcherHelper.InvokeOnUI(new LiveEntriesUpdater { Owner = this, Entries = entries }.ApplyLiveEntries);
@@ -495,16 +495,16 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         internal void HideWaitPage()
         {
             WaitPage.IsArcsActive = false;
-            SeriesState.Player.RemovePage();
+            DroppedFile.Player.RemovePage();
         }
     }
 
     /// <summary>
     /// The VOD load of SelectVodCategory: the category's rows fill the VOD list through
-    /// PlaylistLoadContext2, then the logos load. A MAC film category is asked as page 1 or more,
+    /// VodListRefreshContext, then the logos load. A MAC film category is asked as page 1 or more,
     /// page 0 being a live genre.
     /// </summary>
-    private sealed class PlaylistHolder
+    private sealed class VodCategoryLoadContext
     {
         public LocalPlayer Owner;
         public string CategoryId;
@@ -535,7 +535,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                 ? await XtreamClient.GetInstance().LoadFilteredPlaylistAsync(CategoryId, Owner._magCancelToken.Token)
                 : await PlaylistServiceLocator.GetInstance().LoadPlaylistAsync(CategoryId, Math.Max(PageNumber, 1), Owner._magCancelToken.Token);
 
-            await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new PlaylistLoadContext2 { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);
+            await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new VodListRefreshContext { Holder = this, Data = data }.RefreshAsync, DispatcherPriority.Send);
 
             if (Owner._magCancelToken != null && !Owner._magCancelToken.IsCancellationRequested)
             {

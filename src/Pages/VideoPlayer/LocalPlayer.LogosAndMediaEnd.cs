@@ -46,13 +46,13 @@ namespace belreren.Pages.VideoPlayer
                 switch (urlType)
                 {
                     case UrlTypeEnum.Vod:
-                        await RunAsyncOnUI(new Action(context.LoadVodLogos), DispatcherPriority.Background);
+                        await RunAsyncOnUI(context.LoadVodLogos, DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Series:
-                        await RunAsyncOnUI(new Action(context.LoadSeriesLogos), DispatcherPriority.Background);
+                        await RunAsyncOnUI(context.LoadSeriesLogos, DispatcherPriority.Background);
                         break;
                     case UrlTypeEnum.Live:
-                        await RunAsyncOnUI(new Action(context.LoadLiveLogos), DispatcherPriority.Background);
+                        await RunAsyncOnUI(context.LoadLiveLogos, DispatcherPriority.Background);
                         break;
                     default:
                         // For any other type no loader runs; the logo source is disposed and
@@ -66,12 +66,12 @@ namespace belreren.Pages.VideoPlayer
             catch { }
         }
         /// <summary>
-        /// The reason argument is not read. The reset step is skipped while IsOpeneningUrl is set,
+        /// The reason argument is not read. The reset step is skipped while IsOpeningUrl is set,
         /// but the repeat logic below runs in either case.
         /// </summary>
         public async void Player_MediaEnd(string reason)
         {
-            if (!IsOpeneningUrl)
+            if (!IsOpeningUrl)
             {
                 _positionUpdate?.Stop();
                 await RunAsyncOnUI(() =>
@@ -119,7 +119,7 @@ namespace belreren.Pages.VideoPlayer
         /// </summary>
         private async void SelectVodCategory(string categoryId, int pageNumber, string categoryName)
         {
-            var holder = new PlaylistHolder { Owner = this, CategoryId = categoryId, PageNumber = pageNumber };
+            var holder = new VodCategoryLoadContext { Owner = this, CategoryId = categoryId, PageNumber = pageNumber };
             // Only a source that is still live is cancelled and nulled; either way a new one
             // is made below, once the PIN check passes.
             if (_logoCancelToken != null && !_logoCancelToken.IsCancellationRequested)
@@ -168,7 +168,7 @@ namespace belreren.Pages.VideoPlayer
             AddPage(holder.WaitPage);
             // LoadVodAsync runs on the thread pool; the token passed to Task.Run only stops the
             // task from starting if it is already cancelled.
-            await Task.Run(new Func<Task>(holder.LoadVodAsync), _magCancelToken.Token);
+            await Task.Run(holder.LoadVodAsync, _magCancelToken.Token);
         }
 
         private sealed partial class LiveGenreLoadContext
@@ -192,7 +192,7 @@ namespace belreren.Pages.VideoPlayer
                 else
                     await Categories.ForEachAsync<MagGenre>(AddCategoryAsync, 1, default(CancellationToken));
                 // Runs only after every category add has been queued and awaited.
-                InvokeOnUI(new Action(OnCategoriesLoaded));
+                InvokeOnUI(OnCategoriesLoaded);
             }
 
             /// <summary>
@@ -202,13 +202,13 @@ namespace belreren.Pages.VideoPlayer
             internal async Task AddCategoryAsync(XtreamCategory category, int index)
             {
                 var item = new XtreamCategoryItemContext { Context = this, Index = index, Category = category };
-                await RunAsyncOnUI(new Action(item.AddCategoryEntry), DispatcherPriority.Send);
+                await RunAsyncOnUI(item.AddCategoryEntry, DispatcherPriority.Send);
             }
 
             internal async Task AddCategoryAsync(MagGenre genre, int index)
             {
                 var item = new GenreEntryAdder { Context = this, Index = index, Genre = genre };
-                await RunAsyncOnUI(new Action(item.AddLiveEntry), DispatcherPriority.Send);
+                await RunAsyncOnUI(item.AddLiveEntry, DispatcherPriority.Send);
             }
         }
 
@@ -254,9 +254,9 @@ namespace belreren.Pages.VideoPlayer
             /// </summary>
             internal void ApplyLiveEntries()
             {
-                Owner.SeriesState.Player._liveCollectionEntry.ReplaceRange(Entries, Owner.SeriesState.Player._magCancelToken.Token);
-                Owner.SeriesState.Player.VodTabItem.IsEnabled = false;
-                Owner.SeriesState.Player.BackLiveCategory.Visibility = Visibility.Collapsed;
+                Owner.DroppedFile.Player._liveCollectionEntry.ReplaceRange(Entries, Owner.DroppedFile.Player._magCancelToken.Token);
+                Owner.DroppedFile.Player.VodTabItem.IsEnabled = false;
+                Owner.DroppedFile.Player.BackLiveCategory.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -387,16 +387,16 @@ namespace belreren.Pages.VideoPlayer
             public DropHandlingContext Owner;
 
             /// <summary>
-            /// Builds a Live entry whose Index is the series state's Kind and whose Url carries its
-            /// Label, while the logo settings come from this context.
+            /// Builds a Live entry whose Index and Url are the dropped file's index and path, while
+            /// the logo settings come from this context.
             /// </summary>
             internal void AddLiveEntry()
             {
-                Owner.SeriesState.Player._liveCollectionEntry.Add(new M3UEntry
+                Owner.DroppedFile.Player._liveCollectionEntry.Add(new M3UEntry
                 {
-                    Index = Owner.SeriesState.Kind,
+                    Index = Owner.DroppedFile.Index,
                     Title = Title,
-                    Url = Owner.SeriesState.Label,
+                    Url = Owner.DroppedFile.FilePath,
                     LogoUrl = null,
                     LogoSize = LogoSize,
                     Logo = Logo,

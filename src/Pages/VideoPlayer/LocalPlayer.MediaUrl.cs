@@ -27,9 +27,9 @@ namespace belreren.Pages.VideoPlayer
     {
         public async Task InitMediaUrl(M3UEntry entry)
         {
-            if(IsOpeneningUrl) return;
+            if(IsOpeningUrl) return;
             IsBuffering = false;
-            IsOpeneningUrl = true;
+            IsOpeningUrl = true;
             ItemSubDownload.IsEnabled = false;
 
             if (!IsInstallEvent)
@@ -121,7 +121,7 @@ namespace belreren.Pages.VideoPlayer
                                         if (entry.UseHttpTmpLink != 0 || entry.Url.IndexOfAnyArray(new[] { "ts", "m3u8", ConstantStrings.MpegTs}) != -1)
                                         {
                                             ps = await PlaylistServiceLocator.Instance().BuildStreamAsync(UrlTypeEnum.Live, entry.Url,
-                                                ConstantStrings._default, entry.Id, _playCancelToken.Token);
+                                                ConstantStrings.NoSeries, entry.Id, _playCancelToken.Token);
                                             if (ps != null)
                                             {
                                                 fileUrl = ps.Link;
@@ -136,7 +136,7 @@ namespace belreren.Pages.VideoPlayer
                                                 _playCancelToken = new CancellationTokenSource();
                                                 await PlaylistServiceLocator.Instance().HandshakeAsync(_playCancelToken.Token);
                                                 ps = await PlaylistServiceLocator.Instance().BuildStreamAsync(UrlTypeEnum.Live, entry.Url,
-                                                    ConstantStrings._default, entry.Id, _playCancelToken.Token);
+                                                    ConstantStrings.NoSeries, entry.Id, _playCancelToken.Token);
                                                 fileUrl = ps != null ? ps.Link : FixUrl(entry.Url);
                                             }
                                         }
@@ -155,7 +155,7 @@ namespace belreren.Pages.VideoPlayer
                                         break;
                                     case UrlTypeEnum.Vod when !entry.Url.IsHttp():
                                         ps = await PlaylistServiceLocator.Instance().BuildStreamAsync(UrlTypeEnum.Vod, entry.Url,
-                                            ConstantStrings._default, entry.Id, _playCancelToken.Token);
+                                            ConstantStrings.NoSeries, entry.Id, _playCancelToken.Token);
                                         if (ps != null)
                                         {
                                             fileUrl = ps.Link;
@@ -165,7 +165,7 @@ namespace belreren.Pages.VideoPlayer
                                              await PlaylistServiceLocator.Instance().HandshakeAsync(_playCancelToken.Token);
                                             ps = await PlaylistServiceLocator.Instance()
                                                 .BuildStreamAsync(UrlTypeEnum.Vod, entry.Url,
-                                                    ConstantStrings._default, entry.Id, _playCancelToken.Token);
+                                                    ConstantStrings.NoSeries, entry.Id, _playCancelToken.Token);
                                             if (ps != null)
                                             {
                                                 fileUrl = ps.Link;
@@ -206,7 +206,7 @@ namespace belreren.Pages.VideoPlayer
                             break;
                     }
 
-                    _epgItemTemp = null;
+                    _currentEpgItem = null;
                     if (EpgListItems != null && EpgListItems.Count > 0)
                     {
                         EpgListItems.Clear();
@@ -286,11 +286,11 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 if (isTvArchive && _epgDictionary.TryGetValue(entry.Id, out var archiveEpg))
                                 {
-                                    var todayEpg = archiveEpg.Value.GetValueOrDefault(ConstantStrings.EpgNameAny);
+                                    var todayEpg = archiveEpg.Value.GetValueOrDefault(ConstantStrings.EpgNameToday);
                                     var epg = todayEpg?.FirstOrDefaultEnumerable(y => !y.isEmpty);
                                     if (epg != null)
                                     {
-                                        _epgItemTemp = new MagEpgItem
+                                        _currentEpgItem = new MagEpgItem
                                         {
                                             name = epg.name,
                                             descr = epg.descr,
@@ -302,13 +302,13 @@ namespace belreren.Pages.VideoPlayer
                                     }
                                 }
 
-                                if (_epgItemTemp == null)
+                                if (_currentEpgItem == null)
                                 {
                                     var unixTimestamp = UnixtimeExtensions.UnixTimestamp();
-                                    _epgItemTemp = ps.EpgFirstOrDefault(x => x.StartTimestamp <= unixTimestamp && x.StopTimestamp > unixTimestamp);
-                                    if (_epgItemTemp == null)
+                                    _currentEpgItem = ps.EpgFirstOrDefault(x => x.StartTimestamp <= unixTimestamp && x.StopTimestamp > unixTimestamp);
+                                    if (_currentEpgItem == null)
                                     {
-                                        _epgItemTemp = ps.Epg[0];
+                                        _currentEpgItem = ps.Epg[0];
                                     }
                                 }
 
@@ -353,7 +353,7 @@ namespace belreren.Pages.VideoPlayer
                                             var todayEpg = await PlaylistServiceLocator.Instance().GetAllEpgByDateAsync(entry.Id, todayDate, _playCancelToken.Token);
                                             if (todayEpg != null && todayEpg.Count > 0)
                                             {
-                                                epgByDay.Add(ConstantStrings.EpgNameAny, todayEpg);
+                                                epgByDay.Add(ConstantStrings.EpgNameToday, todayEpg);
                                             }
 
                                             var yesterdayDate = utcNow.AddDays(-1).ToString(ConstantStrings.Format_dd_mm_yyyy);
@@ -430,7 +430,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     if (EpgListItems.Count > 0)
                                     {
-                                        _epgItemTemp = EpgListItems[0];
+                                        _currentEpgItem = EpgListItems[0];
                                     }
                                 }
                             }
@@ -439,12 +439,12 @@ namespace belreren.Pages.VideoPlayer
                         {
                             if (entry.UrlType != UrlTypeEnum.Clipboard && entry.Id.Any())
                             {
-                                _epgItemTemp = new MagEpgItem()
+                                _currentEpgItem = new MagEpgItem()
                                 {
                                     name = entry.Title,
                                     descr = entry.Description
                                 };
-                                EpgListItems.Replace(_epgItemTemp);
+                                EpgListItems.Replace(_currentEpgItem);
                             }
                         }
                     }
@@ -480,7 +480,7 @@ namespace belreren.Pages.VideoPlayer
             }
             finally
             {
-                IsOpeneningUrl = false;
+                IsOpeningUrl = false;
             }
         }
     }

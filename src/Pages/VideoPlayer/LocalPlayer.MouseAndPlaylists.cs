@@ -45,8 +45,8 @@ namespace belreren.Pages.VideoPlayer
 
             // A pending EPG item is copied only when one exists, so an earlier notification stays
             // in place otherwise.
-            if (_epgItemTemp != null)
-                EpgNotification = _epgItemTemp;
+            if (_currentEpgItem != null)
+                EpgNotification = _currentEpgItem;
 
             NotificationMessage = _playerPlayingString + @" " + _player.MediaTitle;
             ItemSubDownload.IsEnabled = true;

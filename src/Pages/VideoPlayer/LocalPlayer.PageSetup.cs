@@ -123,9 +123,9 @@ namespace belreren.Pages.VideoPlayer
             {
                 _vodCollectionEntry.Clear();
             }
-            loader.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
-            loader.ItemVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            loader.Icon = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
+            loader.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            loader.LogoVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
+            loader.Logo = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;
             Task.Run(() => loader.LoadAllAsync());
         }
 
@@ -247,8 +247,8 @@ namespace belreren.Pages.VideoPlayer
             Videoview.VideoMouseLeave += ResetMouseIdleTimer;
             _mouseMoveTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMilliseconds(200d), IsEnabled = false };
             _mouseMoveTimer.Tick += UpdateMouseIdleState;
-            _clockTtimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromSeconds(1d), IsEnabled = false };
-            _clockTtimer.Tick += UpdateDigitalClock;
+            _clockTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromSeconds(1d), IsEnabled = false };
+            _clockTimer.Tick += UpdateDigitalClock;
             if (MainWindow.ConfigMng.Instance.IsDigitalClock)
             {
                 DateTime now = DateTime.Now;
@@ -262,7 +262,7 @@ namespace belreren.Pages.VideoPlayer
                 catch
                 {
                 }
-                _clockTtimer.Start();
+                _clockTimer.Start();
             }
 
             int clockAlignment = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
@@ -415,12 +415,12 @@ namespace belreren.Pages.VideoPlayer
                 {
                     var fileContext = new DroppedFileContext();
                     fileContext.Player = this;
-                    fileContext.Label = file;
-                    fileContext.Kind = index;
-                    fileContext.Target = fileContext.Label.SafeExtension().FastToUpper();
+                    fileContext.FilePath = file;
+                    fileContext.Index = index;
+                    fileContext.Extension = fileContext.FilePath.SafeExtension().FastToUpper();
                     var dropContext = new DropHandlingContext();
-                    dropContext.SeriesState = fileContext;
-                    string extension = dropContext.SeriesState.Target;
+                    dropContext.DroppedFile = fileContext;
+                    string extension = dropContext.DroppedFile.Extension;
 
                     if (extension == StringResources.GetString(772625220) ||
                         extension == StringResources.GetString(772625233))
@@ -446,15 +446,15 @@ namespace belreren.Pages.VideoPlayer
                             return;
                         }
                         _player.RemoveSubtitle();
-                        _player.AddSubtitle(dropContext.SeriesState.Label);
-                        NotificationMessage = StringResources.GetString(772613307) + dropContext.SeriesState.Label.SafeFileName();
+                        _player.AddSubtitle(dropContext.DroppedFile.FilePath);
+                        NotificationMessage = StringResources.GetString(772613307) + dropContext.DroppedFile.FilePath.SafeFileName();
                         return;
                     }
 
-                    if (Constants.DropFormats.AnyEnumerable(format => dropContext.SeriesState.MatchesTarget(format)))
+                    if (Constants.DropFormats.AnyEnumerable(format => dropContext.DroppedFile.MatchesExtension(format)))
                     {
                         var notification = new DropNotificationContext { Owner = dropContext };
-                        notification.Title = notification.Owner.SeriesState.Label.SafeFileName();
+                        notification.Title = notification.Owner.DroppedFile.FilePath.SafeFileName();
                         notification.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
                         notification.LogoVisibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
                         notification.Logo = !IsLogoEnabled ? null : BitmapExtensions.DefaultFolderBitmapLogo;

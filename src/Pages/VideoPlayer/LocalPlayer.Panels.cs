@@ -113,11 +113,11 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Hours = time.Hour;
                 DigClock.Minutes = time.Minute;
                 DigClock.Seconds = time.Second;
-                _clockTtimer.Start();
+                _clockTimer.Start();
                 GetStoryboardResource<Storyboard>("fadeDigClockIn").Clone().Begin(DigClock);
             }else
             {
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
                 GetStoryboardResource<Storyboard>("fadeDigClockOut").Clone().Begin(DigClock);
                 RecordingPulse.Margin =new Thickness(0, 55, 30, 0);
                 RecRemaining.Margin = new Thickness(0, 120, 30, 0);

@@ -40,7 +40,7 @@ namespace belreren.Pages.VideoPlayer
         {
             var errorContext = new ErrorEventContext { Owner = this, ErrorArgs = e };
 
-            if (!IsOpeneningUrl)
+            if (!IsOpeningUrl)
             {
                 // Position polling stops before the error handler runs, so nothing keeps reading
                 // position from media that has gone.
@@ -280,11 +280,11 @@ namespace belreren.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Carries position, visibility and overlay state for applying one channel.
+        /// Carries logo size, visibility and overlay state for applying one channel.
         /// </summary>
         private sealed class ChannelItemContext
         {
-            public double Position;
+            public double LogoSize;
             public Visibility Visibility;
             public FavoriteLoadContext Overlay;
 
@@ -303,7 +303,7 @@ namespace belreren.Pages.VideoPlayer
         {
             public int Index;
             public MagCategory Category;
-            public CategoryLoader Context;
+            public CategoryLoader Loader;
 
             /// <summary>
             /// Adds a category as a VoD list row. It has no URL, its Id is the category id, and its
@@ -311,15 +311,15 @@ namespace belreren.Pages.VideoPlayer
             /// </summary>
             internal void AddVodEntry()
             {
-                Context.Owner._vodCollectionEntry.Add(new M3UEntry
+                Loader.Owner._vodCollectionEntry.Add(new M3UEntry
                 {
                     Index = Index,
                     Title = Category.title,
                     Url = null,
                     LogoUrl = null,
-                    LogoSize = Context.Ratio,
-                    Logo = Context.Icon,
-                    LogoVisible = Context.ItemVisibility,
+                    LogoSize = Loader.LogoSize,
+                    Logo = Loader.Logo,
+                    LogoVisible = Loader.LogoVisibility,
                     Id = Category.id,
                     Series = null,
                     StreamType = null,
@@ -332,24 +332,24 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed class DroppedFileContext
         {
-            public string Label;
-            public string Target;
-            public int Kind;
+            public string FilePath;
+            public string Extension;
+            public int Index;
             public LocalPlayer Player;
 
             /// <summary>
-            /// Uses ordinal, case-sensitive comparison against Target.
+            /// Uses ordinal, case-sensitive comparison against Extension.
             /// </summary>
-            internal bool MatchesTarget(string value)
+            internal bool MatchesExtension(string value)
             {
-                return value == Target;
+                return value == Extension;
             }
         }
 
-        private sealed class PlaylistLoadContext2
+        private sealed class VodListRefreshContext
         {
             public PlaylistData Data;
-            public PlaylistHolder Holder;
+            public VodCategoryLoadContext Holder;
 
             /// <summary>
             /// Fills the VoD list from loaded data, then closes the wait page. _magCancelToken must

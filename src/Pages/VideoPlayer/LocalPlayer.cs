@@ -139,7 +139,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     /// </summary>
     private IMpvPlayer _player;
 
-    private DispatcherTimer _contentUpdate;
+    private DispatcherTimer _sliderSeekTimer;
 
     /// <summary>
     /// Created stopped in the constructor with a 500 ms interval; PositionUpdateOnTick runs on each
@@ -149,7 +149,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     private DispatcherTimer _streamInfoTimer;
 
-    private DispatcherTimer _clockTtimer;
+    private DispatcherTimer _clockTimer;
 
     private DateTime _lastMouseMoveTime;
 
@@ -165,7 +165,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     private CancellationTokenSource _playCancelToken;
 
-    private MagEpgItem _epgItemTemp;
+    private MagEpgItem _currentEpgItem;
 
     private IList<M3UEntry> _liveCategory;
 
@@ -629,7 +629,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
     /// <summary>
     /// Each access holds the lock for a single read or write only, so a test followed by a set is
-    /// two separate locked steps. The same holds for IsUserInfoOpen and IsOpeneningUrl.
+    /// two separate locked steps. The same holds for IsUserInfoOpen and IsOpeningUrl.
     /// </summary>
     private bool IsCaptureInProgress
     {
@@ -667,7 +667,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
     }
 
-    private bool IsOpeneningUrl
+    private bool IsOpeningUrl
     {
         get
         {

@@ -370,14 +370,14 @@ namespace belreren.Pages.VideoPlayer
         private void VideoSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             _positionUpdate.Stop();
-            if (_contentUpdate == null)
+            if (_sliderSeekTimer == null)
             {
-                _contentUpdate = new DispatcherTimer()
+                _sliderSeekTimer = new DispatcherTimer()
                 {
                     Interval = new TimeSpan(0, 0, 0, 0, 500),
                     IsEnabled = false
                 };
-                _contentUpdate.Tick += (s, ev) =>
+                _sliderSeekTimer.Tick += (s, ev) =>
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI((() =>
                     {
@@ -387,16 +387,16 @@ namespace belreren.Pages.VideoPlayer
             }
             else
             {
-                _contentUpdate.Stop();
+                _sliderSeekTimer.Stop();
             }
             _player.Pause();
-            _contentUpdate.Start();
+            _sliderSeekTimer.Start();
         }
 
         private void VideoSlider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             _player.Position = PositionPlayer;
-            _contentUpdate?.Stop();
+            _sliderSeekTimer?.Stop();
             _player.Resume();
             _positionUpdate.Start();
         }

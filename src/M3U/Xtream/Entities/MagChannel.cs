@@ -34,7 +34,7 @@ public class MagChannel
 
     public int InpointToSec { get; set; }
 
-    public int OupointToSec { get; set; }
+    public int OutpointToSec { get; set; }
 
     [JsonIgnore]
     public ImageSource Logo { get; set; }
