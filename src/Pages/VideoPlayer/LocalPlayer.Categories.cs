@@ -176,7 +176,7 @@ namespace belreren.Pages.VideoPlayer
             };
             AddPage(plW);
 
-            Storyboard storyboard = GetStoryboardResource<Storyboard>("RefreshAccountStoryboard");
+            Storyboard storyboard = GetResource<Storyboard>("RefreshAccountStoryboard");
             storyboard?.Clone().Begin(ReloadPathAcc);
 
             // Passed the default token, so nothing here can cancel the load.

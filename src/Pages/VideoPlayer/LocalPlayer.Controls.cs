@@ -542,7 +542,7 @@ namespace belreren.Pages.VideoPlayer
             RecStart.IsChecked = false;
             try
             {
-                RecPath.Fill = GetStoryboardResource<System.Windows.Media.Brush>("OFFBrush");
+                RecPath.Fill = GetResource<System.Windows.Media.Brush>("OFFBrush");
             }
             catch
             {
@@ -1077,7 +1077,7 @@ namespace belreren.Pages.VideoPlayer
                         MainWindow.Log.Info("Start the recording.");
                         try
                         {
-                            RecPath.Fill = GetStoryboardResource<Brush>("ONBrush");
+                            RecPath.Fill = GetResource<Brush>("ONBrush");
                         }
                         catch
                         {
@@ -1091,7 +1091,7 @@ namespace belreren.Pages.VideoPlayer
                         CancelRecButton.SimulateClick();
                         try
                         {
-                            RecPath.Fill = GetStoryboardResource<Brush>("OFFBrush");
+                            RecPath.Fill = GetResource<Brush>("OFFBrush");
                         }
                         catch
                         {
@@ -1134,7 +1134,7 @@ namespace belreren.Pages.VideoPlayer
                         // change to repeat one.
                         RepeatMode = RepeatModeKind.One;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.One;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("RepeatOneIcon");
+                        RepeatPath.Data = GetResource<Geometry>("RepeatOneIcon");
                         NotificationMessage = _repeatOneString;
                         MainWindow.Log.Write("Change repeat mode to repeat once.");
                         break;
@@ -1142,7 +1142,7 @@ namespace belreren.Pages.VideoPlayer
                         // change to repeat all.
                         RepeatMode = RepeatModeKind.All;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.All;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("RepeatAllIcon");
+                        RepeatPath.Data = GetResource<Geometry>("RepeatAllIcon");
                         NotificationMessage = _repeatAllString;
                         MainWindow.Log.Write("Change repeat mode to repeat all.");
                         break;
@@ -1150,7 +1150,7 @@ namespace belreren.Pages.VideoPlayer
                         // repeat off.
                         RepeatMode = RepeatModeKind.Off;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.Off;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("RepeatIcon");
+                        RepeatPath.Data = GetResource<Geometry>("RepeatIcon");
                         NotificationMessage = _repeatOffString;
                         MainWindow.Log.Write("Change repeat mode to off.");
                         break;
@@ -1184,7 +1184,7 @@ namespace belreren.Pages.VideoPlayer
         /// </summary>
         private void CancelRecButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var cancelSb = GetStoryboardResource<Storyboard>("FadeOutStoryboard").Clone();
+            var cancelSb = GetResource<Storyboard>("FadeOutStoryboard").Clone();
             cancelSb.Begin(RecSchedule);
             if (!RecSchedule.IsStart)
             {
@@ -1208,7 +1208,7 @@ namespace belreren.Pages.VideoPlayer
         private void OkRecButton_OnClick(object sender, RoutedEventArgs e)
         {
             // 强制关闭过渡动画
-            var cancelSb = GetStoryboardResource<Storyboard>("FadeOutStoryboard").Clone();
+            var cancelSb = GetResource<Storyboard>("FadeOutStoryboard").Clone();
             cancelSb.Begin(RecSchedule);
 
             var startDate = RecSchedule.StartDate;
@@ -1270,7 +1270,7 @@ namespace belreren.Pages.VideoPlayer
                     SchedulerService.ClearSchedules();
                 }
 
-                var eSb = GetStoryboardResource<Storyboard>("FadeInStoryboard").Clone();
+                var eSb = GetResource<Storyboard>("FadeInStoryboard").Clone();
                 eSb.Begin(RecSchedule);
             }
         }
@@ -1290,14 +1290,14 @@ namespace belreren.Pages.VideoPlayer
                     SubDownloader.SubSearchText = !string.IsNullOrEmpty(_player.MediaTitle) ? _player.MediaTitle : CurrentEntry.Title;
                 }
 
-                var dSb = GetStoryboardResource<Storyboard>("FadeInStoryboard").Clone();
+                var dSb = GetResource<Storyboard>("FadeInStoryboard").Clone();
                 dSb.Begin(SubDownloader);
             }
         }
 
         private void CancelSubDownloader_OnClick(object sender, RoutedEventArgs e)
         {
-            var cancelSb = GetStoryboardResource<Storyboard>("FadeOutStoryboard").Clone();
+            var cancelSb = GetResource<Storyboard>("FadeOutStoryboard").Clone();
             cancelSb.Begin(SubDownloader);
         }
 
@@ -1325,7 +1325,7 @@ namespace belreren.Pages.VideoPlayer
                 NotificationMessage = LanguageManager.GetLanguageValue(LanguageStrJsons.StopAutomatedRecording);
                 try
                 {
-                    RecPath.Fill = GetStoryboardResource<Brush>("OFFBrush");
+                    RecPath.Fill = GetResource<Brush>("OFFBrush");
                 }
                 catch
                 {

@@ -240,17 +240,17 @@ namespace belreren.Pages.VideoPlayer
                         {
                             switch (MainWindow.ConfigMng.Instance.RepeatMode)
                             {
-                                case 0:
+                                case (int)RepeatModeKind.Off:
                                     RepeatMode = RepeatModeKind.Off;
-                                    RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_Off");
+                                    RepeatPath.Data = GetResource<Geometry>("Geom_Loop_Off");
                                     break;
-                                case 1:
+                                case (int)RepeatModeKind.One:
                                     RepeatMode = RepeatModeKind.One;
-                                    RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_TrackRepeat");
+                                    RepeatPath.Data = GetResource<Geometry>("Geom_Loop_TrackRepeat");
                                     break;
                                 default:
                                     RepeatMode = RepeatModeKind.All;
-                                    RepeatPath.Data = GetStoryboardResource<Geometry>("Geom_Loop_Repeat");
+                                    RepeatPath.Data = GetResource<Geometry>("Geom_Loop_Repeat");
                                     break;
                             }
                         }

@@ -97,7 +97,7 @@ namespace belreren.Pages.VideoPlayer
             // the failure is swallowed and recording carries on.
             try
             {
-                RecPath.Fill = GetStoryboardResource<Brush>("Root");
+                RecPath.Fill = GetResource<Brush>("Root");
             }
             catch
             {

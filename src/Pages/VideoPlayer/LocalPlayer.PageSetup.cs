@@ -147,7 +147,7 @@ namespace belreren.Pages.VideoPlayer
             Task.Run(() => context.LoadAllAsync());
         }
 
-        private T GetStoryboardResource<T>(string resourceKey)
+        private T GetResource<T>(string resourceKey)
         {
             return (T)FindResource(resourceKey);
         }
@@ -221,17 +221,17 @@ namespace belreren.Pages.VideoPlayer
             {
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
-                    case 0:
+                    case (int)RepeatModeKind.Off:
                         RepeatMode = RepeatModeKind.Off;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>(StringResources.GetString(772613244));
+                        RepeatPath.Data = GetResource<Geometry>(StringResources.GetString(772613244));
                         break;
-                    case 1:
+                    case (int)RepeatModeKind.One:
                         RepeatMode = RepeatModeKind.One;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>(StringResources.GetString(772627333));
+                        RepeatPath.Data = GetResource<Geometry>(StringResources.GetString(772627333));
                         break;
                     default:
                         RepeatMode = RepeatModeKind.All;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>(StringResources.GetString(772627370));
+                        RepeatPath.Data = GetResource<Geometry>(StringResources.GetString(772627370));
                         break;
                 }
             }
@@ -257,7 +257,7 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Seconds = now.Second;
                 try
                 {
-                    GetStoryboardResource<Storyboard>(StringResources.GetString(772627566)).Clone().Begin(DigClock);
+                    GetResource<Storyboard>(StringResources.GetString(772627566)).Clone().Begin(DigClock);
                 }
                 catch
                 {

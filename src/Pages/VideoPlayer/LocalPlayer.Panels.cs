@@ -79,7 +79,7 @@ namespace belreren.Pages.VideoPlayer
                 BorderShowList.BeginAnimation(FrameworkElement.MarginProperty, timeAnimationOut);
 
                 RightPanel.Visibility = Visibility.Visible;
-                Storyboard sbOpOne = GetStoryboardResource<Storyboard>( "sbOpOne");
+                Storyboard sbOpOne = GetResource<Storyboard>( "sbOpOne");
                 sbOpOne.Begin(RightPanel);
 #pragma warning disable 618
                 var timeAnimationIn = new ThicknessAnimation(new Thickness(0, 0, 0, 0), _thicknessDuration);
@@ -114,11 +114,11 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Minutes = time.Minute;
                 DigClock.Seconds = time.Second;
                 _clockTimer.Start();
-                GetStoryboardResource<Storyboard>("fadeDigClockIn").Clone().Begin(DigClock);
+                GetResource<Storyboard>("fadeDigClockIn").Clone().Begin(DigClock);
             }else
             {
                 _clockTimer.Stop();
-                GetStoryboardResource<Storyboard>("fadeDigClockOut").Clone().Begin(DigClock);
+                GetResource<Storyboard>("fadeDigClockOut").Clone().Begin(DigClock);
                 RecordingPulse.Margin =new Thickness(0, 55, 30, 0);
                 RecRemaining.Margin = new Thickness(0, 120, 30, 0);
             }
@@ -236,9 +236,9 @@ namespace belreren.Pages.VideoPlayer
             }
 
             if (IsUserInfoOpen)
-                GetStoryboardResource<Storyboard>(StringResources.GetString(772613414)).Begin(NotificationPlayerInfo);
+                GetResource<Storyboard>(StringResources.GetString(772613414)).Begin(NotificationPlayerInfo);
             else
-                GetStoryboardResource<Storyboard>(StringResources.GetString(772624603)).Begin(NotificationPlayerInfo);
+                GetResource<Storyboard>(StringResources.GetString(772624603)).Begin(NotificationPlayerInfo);
             RaisePropertyChanged(StringResources.GetString(772624608));
         }
 

@@ -742,9 +742,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             MainWindow.ConfigMng.Instance.Volume = MaxVolume;
             _volumePlayer = MaxVolume;
         }
-        _sbOpacityDown = GetStoryboardResource<Storyboard>("GrowAndShow");
-        _sbOpacityUp = GetStoryboardResource<Storyboard>("ShowAndShrink");
-        _sbOpacityUpRightArrow = GetStoryboardResource<Storyboard>("ShowPlaylistArrow");
+        _sbOpacityDown = GetResource<Storyboard>("GrowAndShow");
+        _sbOpacityUp = GetResource<Storyboard>("ShowAndShrink");
+        _sbOpacityUpRightArrow = GetResource<Storyboard>("ShowPlaylistArrow");
         if (account != null)
         {
             // The proxy and both agents are trimmed before use.

@@ -190,12 +190,12 @@ namespace belreren.Pages.VideoPlayer
 
         private void CancelTimeTable_OnClick(object sender, RoutedEventArgs e)
         {
-            GetStoryboardResource<Storyboard>("CloseStoryboard").Begin(EpgTimeTableView);
+            GetResource<Storyboard>("CloseStoryboard").Begin(EpgTimeTableView);
         }
 
         private void CancelButton_OnClick(object sender, RoutedEventArgs e)
         {
-            GetStoryboardResource<Storyboard>("CloseStoryboard").Begin(EpgViewInfo);
+            GetResource<Storyboard>("CloseStoryboard").Begin(EpgViewInfo);
         }
 
         private void TimeTableButton_Click(object sender, RoutedEventArgs e)
@@ -210,7 +210,7 @@ namespace belreren.Pages.VideoPlayer
                     EpgTimeTableView.SelectedEpgData = "Today";
                     EpgTimeTableView.IsCheckedToday = true;
                 }
-                GetStoryboardResource<Storyboard>("ShowStoryboard").Begin(EpgTimeTableView);
+                GetResource<Storyboard>("ShowStoryboard").Begin(EpgTimeTableView);
             }
             else if (EpgTimeTableView.Visibility == Visibility.Visible)
             {
@@ -222,7 +222,7 @@ namespace belreren.Pages.VideoPlayer
             if (EpgListItems != null && EpgViewInfo.Visibility != Visibility.Visible && EpgListItems.Count > 0)
             {
                 EpgViewInfo.EpgChannelName = $"TV Guide - {(CurrentEntry != null ? CurrentEntry.Title : _player.MediaTitle)}";
-                GetStoryboardResource<Storyboard>("ShowStoryboard").Begin(EpgViewInfo);
+                GetResource<Storyboard>("ShowStoryboard").Begin(EpgViewInfo);
             }
             else if (EpgViewInfo.Visibility == Visibility.Visible)
             {
@@ -725,14 +725,14 @@ namespace belreren.Pages.VideoPlayer
 
         private void CancelInfoKeyboardControl_OnClick(object sender, RoutedEventArgs e)
         {
-            GetStoryboardResource<Storyboard>("CloseStoryboard").Begin(KeyboardControlInfo);
+            GetResource<Storyboard>("CloseStoryboard").Begin(KeyboardControlInfo);
         }
 
         private void InfoKeyboardControl_Click(object sender, RoutedEventArgs e)
         {
             if (KeyboardControlInfo.Visibility != Visibility.Visible)
             {
-                GetStoryboardResource<Storyboard>("ShowStoryboard").Begin(KeyboardControlInfo);
+                GetResource<Storyboard>("ShowStoryboard").Begin(KeyboardControlInfo);
             }
             else if (KeyboardControlInfo.Visibility == Visibility.Visible)
             {
