@@ -117,9 +117,9 @@ namespace belreren.Helpers
     /// Holds the page's mouse-wheel handler, which does nothing: the wheel is left to the controls
     /// under the pointer (the video's wheel sets the volume through VideoviewOnVideoMouseWheel).
     /// </summary>
-    public sealed class AspectItemMatcher
+    public sealed class MouseWheelPassThrough
     {
-        public static readonly AspectItemMatcher Instance = new AspectItemMatcher();
+        public static readonly MouseWheelPassThrough Instance = new MouseWheelPassThrough();
 
         public void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {

@@ -309,7 +309,7 @@ namespace belreren.Pages.VideoPlayer
             FavoriteDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
             Videoview.VideoPreviewKeyDown += PlayerPage_PreviewKeyDown;
             Videoview.VideoDragDrop += OnFilesDropped;
-            PreviewMouseWheel += AspectItemMatcher.Instance.OnPreviewMouseWheel;
+            PreviewMouseWheel += MouseWheelPassThrough.Instance.OnPreviewMouseWheel;
             Videoview.VideoMouseWheel += VideoviewOnVideoMouseWheel;
 
             AllowDrop = true;
